@@ -1,0 +1,12 @@
+namespace MelodyEscape.Gameplay
+{
+	/// <summary>
+	/// Obstacle density options for the energy peaks sync.
+	/// </summary>
+	public enum EnergyPeaksAdjustments
+	{
+		LowDensity,
+		RegularDensity,
+		HighDensity
+	}
+}

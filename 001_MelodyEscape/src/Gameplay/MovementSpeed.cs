@@ -1,0 +1,12 @@
+namespace MelodyEscape.Gameplay
+{
+	/// <summary>
+	/// Speed setting values.
+	/// </summary>
+	public enum MovementSpeed
+	{
+		Slow,
+		Medium,
+		Intense
+	}
+}

@@ -1,0 +1,12 @@
+namespace MelodyEscape.Gameplay
+{
+	/// <summary>
+	/// Kinds of intensity transition.
+	/// </summary>
+	public enum TransitionType
+	{
+		Normal,
+		Peak,
+		Silence
+	}
+}
