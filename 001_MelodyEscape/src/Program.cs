@@ -7,7 +7,6 @@ using System.Windows.Forms;
 
 using Steamworks;
 using Microsoft.Xna.Framework;
-using MelodyEscape.Core;
 
 namespace MelodyEscape
 {

@@ -11,7 +11,6 @@ using MelodyEngine.SceneItems;
 
 using System.Xml.Serialization;
 
-using MelodyEscape.Serialization;
 using MelodyHairStyle;
 
 namespace MelodyEscape.Drawing

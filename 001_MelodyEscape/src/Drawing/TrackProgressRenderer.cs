@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MelodyEngine;
 using MelodyReactor;
 using MelodyEscape.Gameplay;
-using MelodyEscape.Levels.Serialization;
 
 namespace MelodyEscape.Drawing
 {

@@ -5,7 +5,6 @@ using MelodyEngine.SceneItems;
 using MelodyEngine.Drawing;
 using System.Collections.Generic;
 using MelodyReactor;
-using MelodyEscape.UiElements;
 
 namespace MelodyEscape.Gameplay
 {

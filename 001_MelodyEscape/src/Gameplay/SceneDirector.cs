@@ -1,8 +1,5 @@
 using MelodyEngine;
 using MelodyEngine.Drawing;
-using MelodyEscape.Configuration;
-using MelodyEscape.Gameplay.SparkDancer;
-using MelodyEscape.SparkMachine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -1,7 +1,6 @@
 #define DEBUG_GENERATED_TRACK
 #define USE_ENERGY_PEAKS_V2
 
-using MelodyEscape.Gameplay.AngelJumps;
 using MelodyEngine;
 using static MelodyEngine.IceMath;
 using System;

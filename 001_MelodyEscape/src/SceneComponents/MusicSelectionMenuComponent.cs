@@ -7,7 +7,6 @@ using MelodyEngine;
 using MelodyEngine.SceneItems;
 using MelodyEngine.Input;
 using MelodyEscape.Drawing.GUI;
-using MelodyEscape.Drawing.GUI.Backgrounds;
 using MelodyEscape.Audio;
 
 namespace MelodyEscape.SceneComponents

@@ -1,6 +1,6 @@
 using MelodyEngine;
 using MelodyEngine.SceneItems;
-using MelodyEscape.Gameplay.Track;
+using static MelodyEscape.Gameplay.Track;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 

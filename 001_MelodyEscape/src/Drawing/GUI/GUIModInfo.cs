@@ -7,7 +7,6 @@ using MelodyEngine.SceneItems;
 using MelodyEngine.Input;
 using Microsoft.Xna.Framework.Input;
 
-using MelodyEscape.Collision;
 
 namespace MelodyEscape.Drawing.GUI
 {

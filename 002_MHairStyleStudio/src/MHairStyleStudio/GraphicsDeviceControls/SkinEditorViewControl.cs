@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using ULib;
 
 namespace MHairStyleStudio.GraphicsDeviceControls
 {
