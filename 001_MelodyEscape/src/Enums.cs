@@ -71,7 +71,9 @@ namespace MelodyEscape
 		ModUpload,
 		LowFPS,
 		DualGPUWarning,
-		LatencyCalibration
+		LatencyCalibration,
+
+		TitleScreen = MainMenu
 	}
 
 	/// <summary>
@@ -167,7 +169,10 @@ namespace MelodyEscape
 		ActivatedFillStop,
 		Failed,
 		FailedGrace,
-		Disabled
+		Disabled,
+
+		// Not activated yet.
+		Inactive = Idle
 	}
 
 	/// <summary>
@@ -199,14 +204,20 @@ namespace MelodyEscape
 		LightOrbDown,
 		LightOrbUp,
 		LightOrbRight,
-		LightOrbLeft
+		LightOrbLeft,
+
+		// Orbs are the types from LightOrbDown on.
+		LightOrbAvoidable = LightOrbDown,
+		SingleOrb = LightOrbDown
 	}
 
 	public enum SceneFadeStatus
 	{
 		None,
 		FadingIn,
-		FadingOut
+		FadingOut,
+
+		NotFading = None
 	}
 
 	public enum SpawnStatus

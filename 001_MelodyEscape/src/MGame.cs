@@ -26,6 +26,7 @@ using MelodyEscape.Drawing.GUI;
 using System.Security.Cryptography;
 using MelodyEscape.Audio;
 using MelodyEscape.Drawing;
+using MelodyEscape.SceneComponents;
 
 using Steamworks;
 
@@ -480,7 +481,7 @@ namespace MelodyEscape
         {
             CurrentDifficulty = (Difficulty)Settings.LastDifficulty;
 
-            switch (Settings.ZoomMode)
+            switch ((ZoomModes)Settings.ZoomMode)
             {
                 case ZoomModes.ExtremeZoomIn:
                     Track.ZoomLevel = 1.2f;
@@ -834,6 +835,7 @@ namespace MelodyEscape
 
             // Init contents
             CompositeEntity melodyEntity = TrackScene.CreateCopy<CompositeEntity>("Melody");
+            melodyEntity.AddComponent(new Melody());
             Melody = melodyEntity.GetComponent<Melody>();
 
             Melody.LoadDynamicHairTexture();
@@ -860,21 +862,21 @@ namespace MelodyEscape
         void LoadMenuScenes()
         {
             // ==== SCENES ===
-            SceneDirector.LoadScene(GameScene.MainMenu, "Content/Scenes/MainMenu.icescene");
-            SceneDirector.LoadScene(GameScene.Options, "Content/Scenes/Options.icescene");
-            SceneDirector.LoadScene(GameScene.Credits, "Content/Scenes/Credits.icescene");
-            SceneDirector.LoadScene(GameScene.MusicSelection, "Content/Scenes/MusicSelection.icescene");
-            SceneDirector.LoadScene(GameScene.TrackPause, "Content/Scenes/TrackPauseMenu.icescene");
-            SceneDirector.LoadScene(GameScene.TrackResume, "Content/Scenes/TrackResume.icescene");
-            SceneDirector.LoadScene(GameScene.TrackEndStats, "Content/Scenes/TrackEndStats.icescene");
+            SceneDirector.LoadScene(GameScene.MainMenu, "Content/Scenes/MainMenu.icescene").RegisterComponent(new MainMenuComponent());
+            SceneDirector.LoadScene(GameScene.Options, "Content/Scenes/Options.icescene").RegisterComponent(new OptionsMenuComponent());
+            SceneDirector.LoadScene(GameScene.Credits, "Content/Scenes/Credits.icescene").RegisterComponent(new CreditsMenuComponent());
+            SceneDirector.LoadScene(GameScene.MusicSelection, "Content/Scenes/MusicSelection.icescene").RegisterComponent(new MusicSelectionMenuComponent());
+            SceneDirector.LoadScene(GameScene.TrackPause, "Content/Scenes/TrackPauseMenu.icescene").RegisterComponent(new PauseMenuComponent());
+            SceneDirector.LoadScene(GameScene.TrackResume, "Content/Scenes/TrackResume.icescene").RegisterComponent(new TrackResumeComponent());
+            SceneDirector.LoadScene(GameScene.TrackEndStats, "Content/Scenes/TrackEndStats.icescene").RegisterComponent(new TrackEndStatsComponent());
             SceneDirector.LoadScene(GameScene.AuthorSplashScreen, "Content/Scenes/SplashAuthor.icescene");
-            SceneDirector.LoadScene(GameScene.SkinSelection, "Content/Scenes/SkinSelection.icescene");
-            SceneDirector.LoadScene(GameScene.CustomDifficulty, "Content/Scenes/CustomDifficulty.icescene");
-            SceneDirector.LoadScene(GameScene.LowFPS, "Content/Scenes/LowFPS.icescene");
-            SceneDirector.LoadScene(GameScene.DualGPUWarning, "Content/Scenes/DualGPU.icescene");
-            SceneDirector.LoadScene(GameScene.LatencyCalibration, "Content/Scenes/Calibration.icescene");
-            SceneDirector.LoadScene(GameScene.ModLoading, "Content/Scenes/LoadingMods.icescene");
-            SceneDirector.LoadScene(GameScene.ModUpload, "Content/Scenes/ModUpload.icescene");
+            SceneDirector.LoadScene(GameScene.SkinSelection, "Content/Scenes/SkinSelection.icescene").RegisterComponent(new SkinsSelectionMenuComponent());
+            SceneDirector.LoadScene(GameScene.CustomDifficulty, "Content/Scenes/CustomDifficulty.icescene").RegisterComponent(new CustomDifficultyComponent());
+            SceneDirector.LoadScene(GameScene.LowFPS, "Content/Scenes/LowFPS.icescene").RegisterComponent(new LowFPSMenuComponent());
+            SceneDirector.LoadScene(GameScene.DualGPUWarning, "Content/Scenes/DualGPU.icescene").RegisterComponent(new DualGPUMenuComponent());
+            SceneDirector.LoadScene(GameScene.LatencyCalibration, "Content/Scenes/Calibration.icescene").RegisterComponent(new CalibrationMenuComponent());
+            SceneDirector.LoadScene(GameScene.ModLoading, "Content/Scenes/LoadingMods.icescene").RegisterComponent(new ModLoadingComponent());
+            SceneDirector.LoadScene(GameScene.ModUpload, "Content/Scenes/ModUpload.icescene").RegisterComponent(new ModUploadComponent());
         }
 
         private void SetFixedCameraLayer(int layer)

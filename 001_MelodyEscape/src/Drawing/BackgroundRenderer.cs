@@ -41,7 +41,7 @@ namespace MelodyEscape.Drawing
             this.BackgroundThemes[0] = new CityTheme(IntensityLevel.Low);
             this.BackgroundThemes[1] = new ForestTheme(IntensityLevel.Moderate);
             this.BackgroundThemes[2] = new MoutainsTheme(IntensityLevel.Med);
-            this.BackgroundThemes[3] = new PlainsTheme(IntensityLevel.High);
+            this.BackgroundThemes[3] = new PlainsTheme(IntensityLevel.VeryHigh);
 
             for (int i = 0; i < BackgroundThemes.Length; i++)
             {

@@ -5,9 +5,7 @@ using MelodyEngine;
 using MelodyReactor;
 using MelodyEscape.Gameplay;
 using MelodyEngine.SceneItems;
-using MelodyEngine.Graphics;
 using MelodyEngine.Input;
-using MelodyEngine.Audio;
 
 namespace MelodyEscape.Drawing
 {

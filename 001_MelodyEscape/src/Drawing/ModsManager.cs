@@ -245,6 +245,8 @@ namespace MelodyEscape.Drawing
         /// </summary>
         public string[] GetWorkshopDirectories()
         {
+            // A first run has no Mods folder yet.
+            Directory.CreateDirectory(ROOT_FOLDERNAME);
             return Directory.GetDirectories(ROOT_FOLDERNAME, "workshop-*");
         }
 

@@ -6,7 +6,6 @@ using MelodyReactor;
 using MelodyEngine;
 using MelodyEngine.Drawing;
 using MelodyEngine.SceneItems;
-using MelodyEngine.Effects.ScreenFX;
 using MelodyEscape.Gameplay;
 
 using Microsoft.Xna.Framework;

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using MelodyEngine;
 using MelodyReactor;
 using MelodyEscape.Gameplay;
+using MelodyHairStyle;
 
 namespace MelodyEscape.Drawing
 {

@@ -78,6 +78,20 @@ namespace MelodyEscape.Gameplay
 		DashingJumpSliding,
 		DashingJumpSlideEnd,
 		DashingFailA,
-		DashingFailY
+		DashingFailY,
+		Idle,
+		/// <summary>
+		/// Start, landing and jump animations named by the character's animation setup.
+		/// </summary>
+		WalkingStart,
+		JoggingStart,
+		RunningStart,
+		JoggingXStart,
+		JoggingXAWalk,
+		WalkingJump,
+		RunningJump,
+		RunningXLand,
+		JoggingFailLongA,
+		JoggingFailLongX
 	}
 }

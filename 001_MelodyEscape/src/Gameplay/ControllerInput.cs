@@ -14,7 +14,13 @@ namespace MelodyEscape.Gameplay
 		B,
 		Y,
 		X,
-		None = -1
+		None = -1,
+
+		// The pad's face buttons by colour.
+		Grey = A,
+		Red = B,
+		Yellow = Y,
+		Blue = X
 	}
 
 	public enum DirectionButton

@@ -7,6 +7,9 @@ namespace MelodyEscape.Gameplay
 	{
 		LowDensity,
 		RegularDensity,
-		HighDensity
+		HighDensity,
+
+		// The generator's name for the lowest density.
+		Disabled = LowDensity
 	}
 }

@@ -9,6 +9,12 @@ namespace MelodyEscape.Gameplay
 		Colors,
 		DirectionOrColor,
 		DirectionAndColorTandem,
-		DirectionAndColorMix
+		DirectionAndColorMix,
+		/// <summary>
+		/// Any colour or its direction counts; no difficulty uses it.
+		/// </summary>
+		Random,
+
+		Color = OneColor
 	}
 }

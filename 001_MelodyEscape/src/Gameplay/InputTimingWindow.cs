@@ -8,6 +8,8 @@ namespace MelodyEscape.Gameplay
 		Forgiving,
 		Wide,
 		Regular,
-		Short
+		Short,
+
+		VeryWide = Forgiving
 	}
 }

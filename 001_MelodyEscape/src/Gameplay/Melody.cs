@@ -364,8 +364,13 @@ namespace MelodyEscape.Gameplay
 
             Track.HairRenderer.LoadHairStyle(hairStyle);
 
-            HPBones[0].MasterVisibility = !hairStyle.HideHeadphones;
-            HPBones[1].MasterVisibility = !hairStyle.HideHeadphones;
+            ApplyHeadphonesVisibility(hairStyle.HideHeadphones);
+        }
+
+        public void ApplyHeadphonesVisibility(bool hideHeadphones)
+        {
+            HPBones[0].MasterVisibility = !hideHeadphones;
+            HPBones[1].MasterVisibility = !hideHeadphones;
         }
 
         void SetSpriteMaterial(string spriteRef, Material material)
@@ -377,8 +382,12 @@ namespace MelodyEscape.Gameplay
         #region Dynamic hair style
         public void Reset()
         {
-            ApplySkin(CurrentSkinID);
-            ApplyHairStyle(CurrentHairStyleID);
+            // The mod studio runs the character without the game and applies skin and hair itself.
+            if (MGame.Instance != null)
+            {
+                ApplySkin(CurrentSkinID);
+                ApplyHairStyle(CurrentHairStyleID);
+            }
 
             base.Owner.Rotation = 0;
             base.Owner.Scale = Vector2.One;
@@ -635,7 +644,7 @@ namespace MelodyEscape.Gameplay
                 }
                 
                 // First tests for input
-                if (obstacle.State == Gameplay.ObstacleState.Inactive &&
+                if (obstacle.State == ObstacleState.Inactive &&
                         sampleID >= obstacle.StartSampleID - obstacle.ActionZoneSampleSize && // From action zone start
                         sampleID <= obstacle.StartSampleID + obstacle.ActionZoneSampleOverFlow) // Till end of action zone
                 {
@@ -661,7 +670,7 @@ namespace MelodyEscape.Gameplay
                 // fails at sample 104 instead of 103.
                 if (Track.DifficultyRules.InputTimingWindow == InputTimingWindow.Short) inputUperWindow += 1;
 
-                if (obstacle.State == Gameplay.ObstacleState.Inactive && sampleID > inputUperWindow)
+                if (obstacle.State == ObstacleState.Inactive && sampleID > inputUperWindow)
                 {
                     // A miss counts as a grace fail only when grace runs at least to the end of
                     // this obstacle's action zone. Light orbs always take the normal fail path.
@@ -1050,7 +1059,7 @@ namespace MelodyEscape.Gameplay
             }
         }
 
-        public void SetCharacterColor(Color color, float switchRate)
+        public void SetCharacterColor(Color color, float switchRate = 1)
         {
             colorSwitchRate = switchRate;
             // The blend starts from the colour currently shown, so a switch made partway through a
@@ -1177,7 +1186,7 @@ namespace MelodyEscape.Gameplay
         #endregion
 
         #region Anim Callbacks
-        public void SetState(AnimState state, Obstacle obstacle, Transition? transition, int synchKeyFrameIndex=0)
+        public void SetState(AnimState state, Obstacle obstacle, Transition? transition = null, int synchKeyFrameIndex=0)
         {
             // Don't apply same state
             if (state == CurrentAnimState && obstacle == null && (transition == null || (CurrentTransition != null && CurrentTransition.Value.Start == transition.Value.Start)))

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 
 using MelodyEngine;
 using MelodyEngine.SceneItems;
-using MelodyEngine.SceneItems.Colliders;
 
 namespace MelodyEscape.Gameplay
 {

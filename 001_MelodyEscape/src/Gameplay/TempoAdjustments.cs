@@ -8,6 +8,9 @@ namespace MelodyEscape.Gameplay
 		HalveHighTempo,
 		RegularTempo,
 		DoubleLowTempo,
-		ExtremeDensity
+		ExtremeDensity,
+
+		// The generator's name for halving high tempos.
+		Disabled = HalveHighTempo
 	}
 }

@@ -176,7 +176,7 @@ namespace MelodyEscape.Gameplay
 
             for (int i = 0; i < transitions.Length; i++)
             {
-                if (transitions[0] == "")
+                if (transitions[i] == "")
                 {
                     continue;
                 }

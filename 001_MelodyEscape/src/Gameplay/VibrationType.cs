@@ -11,6 +11,10 @@ namespace MelodyEscape.Gameplay
 	{
 		All,
 		LowFreq,
-		HighFreq
+		HighFreq,
+
+		// Light hits (orbs, angel jumps) use the light motor, obstacles the heavy one.
+		Melody = HighFreq,
+		Track = LowFreq
 	}
 }

@@ -370,9 +370,8 @@ namespace MelodyEscape.Gameplay
 			for (int i = 0; i < 8; i++)
 			{
 				// When a direction key is bound to the same key as its colour slot, only the
-				// colour slot reacts, so one key does not trigger both. Index 4 is not included in
-				// this check.
-				if (i >= 5 && KeyboardKeys[i - 4] == KeyboardKeys[i])
+				// colour slot reacts, so one key does not trigger both.
+				if (i >= 4 && KeyboardKeys[i - 4] == KeyboardKeys[i])
 				{
 					ButtonsStates[i].Update(false);
 				}

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using MelodyEngine;
-using MelodyEngine.Content;
 using MelodyEngine.Drawing;
 using MelodyEngine.Input;
 using MelodyEscape.Audio;

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Input;
 using MelodyEngine;
 using MelodyEngine.Input;
 using MelodyEngine.SceneItems;
-using MelodyEngine.Utilities;
 using MelodyEscape.Audio;
 using MelodyEscape.Drawing.GUI;
 

@@ -391,7 +391,7 @@ namespace MelodyEscape.SceneComponents
             // skipping the screen.
             if (MGame.Instance.IsActive &&
                 continueCompositeText.CompositeEntity.CurrentAnimationID == 1 &&
-                MGame.Instance.SceneDirector.SceneFadeStatus == FadeStatus.Visible)
+                MGame.Instance.SceneDirector.SceneFadeStatus == SceneFadeStatus.None)
             {
                 // Back replays the same file instead of continuing. It is checked first, so a Back
                 // press never also triggers Continue.

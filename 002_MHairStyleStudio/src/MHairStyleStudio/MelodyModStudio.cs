@@ -12,9 +12,9 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.Text;
 using  MHairStyleStudio.Properties;
-using MelodyEngine.AnimationSets;
 using MelodyEngine.SceneItems;
 using MelodyEscape.Drawing;
+using MelodyEscape.Gameplay;
 using MelodyHairStyle;
 
 

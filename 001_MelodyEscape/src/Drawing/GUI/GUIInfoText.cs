@@ -68,7 +68,7 @@ namespace MelodyEscape.Drawing.GUI
 
             if (textWidth > width)
             {
-                while (textWidth > adjusteWidth || text.Length <= 1)
+                while (textWidth > adjusteWidth && text.Length > 1)
                 {
                     // shorten the text
                     text = text.Substring(0, text.Length - 1);

@@ -7,7 +7,6 @@ using MelodyEngine.SceneItems;
 using MelodyEngine.Input;
 
 using D = MelodyEngine.Drawing.DrawingManager;
-using DebugRenderer = MelodyEngine.Information.DebugRenderer;
 
 namespace MelodyEscape.Drawing.GUI
 {

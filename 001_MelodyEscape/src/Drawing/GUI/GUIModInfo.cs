@@ -1,6 +1,5 @@
 using MelodyEngine;
 using MelodyEngine.Drawing;
-using MelodyEngine.SceneItems.Particles;
 
 using Microsoft.Xna.Framework;
 using MelodyEngine.SceneItems;

@@ -146,9 +146,8 @@ namespace MelodyEscape.Drawing.GUI
             float textWidth = textItem.Font.Font.MeasureString(text).X * textItem.Scale.X;
             if (textWidth > textBoxWidth)
             {
-                // The loop also continues while one character or fewer remains, so if it reaches
-                // that length it keeps cutting until Substring throws on an empty string.
-                while (textWidth > maxWidth || text.Length <= 1)
+                // Stops at one character so Substring never gets a negative length.
+                while (textWidth > maxWidth && text.Length > 1)
                 {
                     text = text.Substring(0, text.Length - 1);
                     textWidth = textItem.Font.Font.MeasureString(text).X * textItem.Scale.X;

@@ -3,27 +3,11 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelodyEngine;
-using MelodyEngine.Audio;
-using MelodyEngine.Data;
 using MelodyEngine.Drawing;
-using MelodyEngine.Effects2D;
-using MelodyEngine.Effects3D;
 using MelodyEngine.Input;
-using MelodyEngine.Resources;
 using MelodyEngine.SceneItems;
-using MelodyEngine.SceneComponents;
-using MelodyEngine.SceneLoading;
-using MelodyEngine.Screen;
-using MelodyEngine.Storage;
-using MelodyEngine.Threading;
-using MelodyEngine.Thumbnailing;
-using MelodyEngine.Text;
-using MelodyEngine.Triggers;
-using MelodyEngine.Utils;
-using MelodyEngine.Utils.Serializers;
 using MelodyEscape;
 using MelodyEscape.SceneComponents;
-using MelodyEngine.Online.Steam;
 using MelodyEscape.Drawing;
 
 namespace MelodyEscape.Drawing.GUI
@@ -199,9 +183,8 @@ namespace MelodyEscape.Drawing.GUI
             float width = textItem.Font.Font.MeasureString(text).X * textItem.Scale.X;
             if (width > maxWidth)
             {
-                // The loop also runs while the text has one character or fewer, so it keeps
-                // trimming until Substring throws on an empty string.
-                while (width > allowedWidth || text.Length <= 1)
+                // Stops at one character so Substring never gets a negative length.
+                while (width > allowedWidth && text.Length > 1)
                 {
                     text = text.Substring(0, text.Length - 1);
                     width = (textItem.Font.Font.MeasureString(text).X * textItem.Scale.X);

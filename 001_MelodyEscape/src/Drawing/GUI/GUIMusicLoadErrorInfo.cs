@@ -2,27 +2,11 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelodyEngine;
-using MelodyEngine.Audio;
-using MelodyEngine.Data;
 using MelodyEngine.Drawing;
-using MelodyEngine.Effects2D;
-using MelodyEngine.Effects3D;
 using MelodyEngine.Input;
-using MelodyEngine.Resources;
 using MelodyEngine.SceneItems;
-using MelodyEngine.SceneComponents;
-using MelodyEngine.SceneLoading;
-using MelodyEngine.Screen;
-using MelodyEngine.Storage;
-using MelodyEngine.Threading;
-using MelodyEngine.Thumbnailing;
-using MelodyEngine.Text;
-using MelodyEngine.Triggers;
-using MelodyEngine.Utils;
-using MelodyEngine.Utils.Serializers;
 using MelodyEscape;
 using MelodyEscape.SceneComponents;
-using MelodyEngine.Online.Steam;
 using MelodyEscape.Drawing;
 
 namespace MelodyEscape.Drawing.GUI

@@ -44,9 +44,8 @@ namespace MelodyEscape.Drawing.GUI
             // that is 10.5 smaller, which leaves room for the "..." suffix.
             if (textWidth > width)
             {
-                // The Length <= 1 condition keeps the loop running once the text is that short, so
-                // an empty or one-character string that is still too wide makes Substring throw.
-                while (textWidth > adjusteWidth || text.Length <= 1)
+                // Stops at one character so Substring never gets a negative length.
+                while (textWidth > adjusteWidth && text.Length > 1)
                 {
                     // shorten the text
                     text = text.Substring(0, text.Length - 1);

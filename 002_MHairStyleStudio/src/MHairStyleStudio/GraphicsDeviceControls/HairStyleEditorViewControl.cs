@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework;
 using MelodyEngine;
 using MelodyEngine.Drawing;
 
-using MelodyEngine.IO;
+using MelodyEscape.Gameplay;
 
 namespace MHairStyleStudio.GraphicsDeviceControls
 {
@@ -383,7 +383,7 @@ namespace MHairStyleStudio.GraphicsDeviceControls
         /// <summary>
         /// Removes any highlight: the haircut and every lock go back to white.
         /// </summary>
-        private void ResetHaircutVolumeColors(MHairStyleStudio.MelodyHairStyle.Haircut hairCut)
+        private void ResetHaircutVolumeColors(MelodyHairStyle.Haircut hairCut)
         {
             hairCut.Color = Color.White;
             foreach (var hairLock in hairCut.HairLocks)

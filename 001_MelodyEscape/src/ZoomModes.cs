@@ -1,0 +1,13 @@
+namespace MelodyEscape
+{
+	/// <summary>
+	/// Camera zoom choices stored as an int in MelodySettings.ZoomMode.
+	/// </summary>
+	public enum ZoomModes
+	{
+		Default,
+		SlightZoomOut,
+		ZoomOut,
+		ExtremeZoomIn
+	}
+}
