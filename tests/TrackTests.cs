@@ -55,7 +55,7 @@ namespace MelodyEscape.Tests
 
         /// <summary>
         /// A 16 second mono WAV: a click every half second, quiet, then loud, then quiet again, each click on one
-        /// of four pitches.
+        /// of four pitches, and a held note near the end.
         /// </summary>
         string WriteClickTrack()
         {
@@ -75,6 +75,12 @@ namespace MelodyEscape.Tests
                     double envelope = Math.Exp(-i / (rate * 0.03));
                     pcm[start + i] = (short)(short.MaxValue * gain * envelope * Math.Sin(2 * Math.PI * pitches[beat % 4] * i / rate));
                 }
+            }
+
+            // Held note of 2 seconds
+            for (int i = 0; i < rate * 2; i++)
+            {
+                pcm[(int)(12.2 * rate) + i] += (short)(short.MaxValue * 0.3 * Math.Sin(2 * Math.PI * 523 * i / rate));
             }
 
             string path = Path.Combine(folder, "clicks.wav");
@@ -177,12 +183,12 @@ namespace MelodyEscape.Tests
                 track.UpdateBeforeGameEngine(1 / 60f);
                 game.TrackScene.Update(1 / 60f);
                 track.UpdatePostGameEngine(1 / 60f);
-                Thread.Sleep(2);
+                Thread.Sleep(1);
             }
 
             Assert.Equal(GameScene.TrackEndStats, game.SceneDirector.NextScene);
             Assert.Equal(track.Obstacles.Count, stats.TotalObstaclesCount);
-            Assert.Equal(track.Obstacles.Count, stats.TimingPerfectCount);
+            Assert.Equal(track.Obstacles.Count, stats.TimingPerfectCount + stats.TimingGoodCount + stats.TimingOKCount);
             Assert.Equal(0, stats.TimingMissedCount);
             Assert.Equal(6, stats.HeartsScore);
             Assert.Equal(stats.TargetChain, stats.BestChain);

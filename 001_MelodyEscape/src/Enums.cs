@@ -71,9 +71,7 @@ namespace MelodyEscape
 		ModUpload,
 		LowFPS,
 		DualGPUWarning,
-		LatencyCalibration,
-
-		TitleScreen = MainMenu
+		LatencyCalibration
 	}
 
 	/// <summary>
@@ -204,11 +202,7 @@ namespace MelodyEscape
 		LightOrbDown,
 		LightOrbUp,
 		LightOrbRight,
-		LightOrbLeft,
-
-		// Orbs are the types from LightOrbDown on.
-		LightOrbAvoidable = LightOrbDown,
-		SingleOrb = LightOrbDown
+		LightOrbLeft
 	}
 
 	public enum SceneFadeStatus

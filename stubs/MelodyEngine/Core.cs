@@ -95,34 +95,39 @@ namespace MelodyEngine
 		/// <summary>Seconds of the current frame, already scaled by GlobalSpeedFactor.</summary>
 		public static float Elapsed = 1f / 60f;
 		/// <summary>The current frame in 60 Hz frames (what counters count in).</summary>
-		public static float FrameFactor = 1f;
+		internal static float FrameFactor = 1f;
 		public static float GlobalSpeedFactor = 1f;
 		public static bool IsUsingFixedTimeStep = true;
 		/// <summary>Set when SceneManager.ActiveScene changes; the caller clears it.</summary>
 		public static bool ActiveSceneChanged;
-		public static float TotalElapsed;
-
-		public static event EventHandler BeforeUpdate;
-		public static event EventHandler AfterUpdate;
 
 		public static void Update(float elapsedSeconds)
 		{
 			Elapsed = elapsedSeconds * GlobalSpeedFactor;
 			FrameFactor = IsUsingFixedTimeStep ? GlobalSpeedFactor : Elapsed * 60f;
-			TotalElapsed += Elapsed;
-
-			if (BeforeUpdate != null)
-				BeforeUpdate(null, EventArgs.Empty);
 
 			SceneManager.Update(Elapsed);
-
-			if (AfterUpdate != null)
-				AfterUpdate(null, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Starts the frame and draws the visible items of that scene and of the scenes that
+		/// render while not active (the items' own Draw; the engine itself draws nothing).
+		/// </summary>
 		public static void DrawIceCreamScene(GraphicsDevice device, float elapsed, IceScene scene)
 		{
 			DrawingManager.BeginFrame(device);
+
+			IceScene[] scenes;
+			lock (SceneManager.Scenes)
+				scenes = SceneManager.Scenes.ToArray();
+
+			foreach (IceScene other in scenes)
+			{
+				if (other != scene && other.WillRenderNotActive)
+					other.Draw(elapsed);
+			}
+			if (scene != null)
+				scene.Draw(elapsed);
 		}
 
 		public static void RenderIceCream()
@@ -148,12 +153,7 @@ namespace MelodyEngine
 		/// <summary>Counts one frame of the engine clock down; true once the counter is at zero.</summary>
 		public bool Decrement()
 		{
-			return Decrement(IceCore.FrameFactor);
-		}
-
-		public bool Decrement(float amount)
-		{
-			CurrentValue -= amount;
+			CurrentValue -= IceCore.FrameFactor;
 			if (CurrentValue <= 0f)
 			{
 				CurrentValue = 0f;
@@ -326,11 +326,6 @@ namespace MelodyEngine
 				return min + (float)random.NextDouble() * (max - min);
 		}
 
-		public static int Int(int min, int max)
-		{
-			lock (random)
-				return random.Next(min, max);
-		}
 	}
 
 	/// <summary>Helpers the engine adds to the XNA types.</summary>

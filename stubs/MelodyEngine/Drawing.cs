@@ -39,15 +39,16 @@ namespace MelodyEngine.Drawing
 
 	public static class DrawingManager
 	{
+		/// <summary>Best first: the settings store 0 by default and 2 to lower the graphics.</summary>
 		public enum PostProcessingQualityType
 		{
-			None,
-			Low,
+			High,
 			Medium,
-			High
+			Low,
+			None
 		}
 
-		public const int LayersCount = 32;
+		private const int LayersCount = 32;
 
 		public static GraphicsDevice GraphicsDevice;
 		public static SpriteBatch SpriteBatch;
@@ -110,7 +111,7 @@ namespace MelodyEngine.Drawing
 
 		public static bool GetLayerVisibility(int layer)
 		{
-			return layerVisible[layer];
+			return layer < 0 || layer >= LayersCount || layerVisible[layer];
 		}
 
 		public static void SetLayerParallax(int layer, Vector3 parallax)
@@ -118,19 +119,9 @@ namespace MelodyEngine.Drawing
 			layerParallax[layer] = parallax;
 		}
 
-		public static Vector3 GetLayerParallax(int layer)
-		{
-			return layerParallax[layer];
-		}
-
 		public static void SetLayerIgnoreCamera(int layer, bool ignoreCamera)
 		{
 			layerIgnoreCamera[layer] = ignoreCamera;
-		}
-
-		public static bool GetLayerIgnoreCamera(int layer)
-		{
-			return layerIgnoreCamera[layer];
 		}
 
 		/// <summary>Places the native-resolution image in a back buffer of that size (letterboxed when keeping the aspect ratio).</summary>

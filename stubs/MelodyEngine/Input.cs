@@ -16,16 +16,16 @@ namespace MelodyEngine.Input
 
 	public static class InputCore
 	{
-		public const int MaxGamePads = 4;
+		private const int MaxGamePads = 4;
 		/// <summary>How far a thumbstick must lean to count as a direction.</summary>
-		public const float ThumbstickDeadZone = 0.5f;
+		private const float ThumbstickDeadZone = 0.5f;
 
-		public static KeyboardState CurrentKeyboardState;
-		public static KeyboardState LastKeyboardState;
+		private static KeyboardState CurrentKeyboardState;
+		private static KeyboardState LastKeyboardState;
 		public static MouseState CurrentMouseState;
-		public static MouseState LastMouseState;
-		public static GamePadState[] CurrentGamePadStates = new GamePadState[MaxGamePads];
-		public static GamePadState[] LastGamePadStates = new GamePadState[MaxGamePads];
+		private static MouseState LastMouseState;
+		private static GamePadState[] CurrentGamePadStates = new GamePadState[MaxGamePads];
+		private static GamePadState[] LastGamePadStates = new GamePadState[MaxGamePads];
 
 		/// <summary>The pad read when no pad index is given.</summary>
 		public static int CurrentDefaultGamePadIndex;
@@ -81,11 +81,6 @@ namespace MelodyEngine.Input
 			return CurrentKeyboardState.IsKeyDown(key);
 		}
 
-		public static bool IsKeyUp(Keys key)
-		{
-			return CurrentKeyboardState.IsKeyUp(key);
-		}
-
 		/// <summary>True on the update the key went down.</summary>
 		public static bool IsNewKeyPress(Keys key)
 		{
@@ -101,11 +96,6 @@ namespace MelodyEngine.Input
 		public static bool IsNewKeyPress(Keys key, int playerIndex)
 		{
 			return IsNewKeyPress(key);
-		}
-
-		public static bool IsNewKeyRelease(Keys key)
-		{
-			return CurrentKeyboardState.IsKeyUp(key) && LastKeyboardState.IsKeyDown(key);
 		}
 
 		public static Keys[] GetPressedKeys()

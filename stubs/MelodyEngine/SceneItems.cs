@@ -210,9 +210,9 @@ namespace MelodyEngine.SceneItems
 		public int LoopMax = 1;
 		public List<CompositeKeyFrame> KeyFrames = new List<CompositeKeyFrame>();
 
-		public float Life;
-		public int LoopCount;
-		public int CurrentKeyFrameIndex = -1;
+		internal float Life;
+		internal int LoopCount;
+		internal int CurrentKeyFrameIndex = -1;
 		public bool IsStopped = true;
 		public bool IsPaused;
 
@@ -225,7 +225,7 @@ namespace MelodyEngine.SceneItems
 			Name = name;
 		}
 
-		public float TotalLife
+		internal float TotalLife
 		{
 			get
 			{
@@ -236,7 +236,7 @@ namespace MelodyEngine.SceneItems
 			}
 		}
 
-		public CompositeKeyFrame CurrentKeyFrame
+		internal CompositeKeyFrame CurrentKeyFrame
 		{
 			get
 			{
@@ -275,7 +275,7 @@ namespace MelodyEngine.SceneItems
 			CurrentKeyFrameIndex = GetKeyFrameIndexAt(Life);
 		}
 
-		public int GetKeyFrameIndexAt(float life)
+		internal int GetKeyFrameIndexAt(float life)
 		{
 			float start = 0f;
 			for (int i = 0; i < KeyFrames.Count; i++)
@@ -287,7 +287,7 @@ namespace MelodyEngine.SceneItems
 			return KeyFrames.Count - 1;
 		}
 
-		public float GetKeyFrameStart(int index)
+		internal float GetKeyFrameStart(int index)
 		{
 			float start = 0f;
 			for (int i = 0; i < index && i < KeyFrames.Count; i++)
@@ -363,7 +363,7 @@ namespace MelodyEngine.SceneItems
 			return newBone;
 		}
 
-		public int GetAnimationID(string name)
+		private int GetAnimationID(string name)
 		{
 			for (int i = 0; i < Animations.Count; i++)
 			{
@@ -583,13 +583,11 @@ namespace MelodyEngine.SceneItems
 	{
 		public List<ParticleType> ParticleTypes = new List<ParticleType>();
 		public ParticleAttribute EmissionAngle = new ParticleAttribute();
-		public ParticleAttribute EmissionRange = new ParticleAttribute();
 
 		public ParticleEmitter CreateCopy()
 		{
 			ParticleEmitter copy = new ParticleEmitter();
 			copy.EmissionAngle = EmissionAngle.CreateCopy();
-			copy.EmissionRange = EmissionRange.CreateCopy();
 			foreach (ParticleType type in ParticleTypes)
 				copy.ParticleTypes.Add(type.CreateCopy());
 			return copy;
@@ -623,8 +621,6 @@ namespace MelodyEngine.SceneItems.ParticlesClasses
 		public ParticleAttribute Height = new ParticleAttribute();
 		public ParticleAttribute Velocity = new ParticleAttribute();
 		public ParticleAttribute Opacity = new ParticleAttribute();
-		public ParticleAttribute Weight = new ParticleAttribute();
-		public ParticleAttribute Spin = new ParticleAttribute();
 
 		public ParticleType()
 		{
@@ -644,8 +640,6 @@ namespace MelodyEngine.SceneItems.ParticlesClasses
 			copy.Height = Height.CreateCopy();
 			copy.Velocity = Velocity.CreateCopy();
 			copy.Opacity = Opacity.CreateCopy();
-			copy.Weight = Weight.CreateCopy();
-			copy.Spin = Spin.CreateCopy();
 			return copy;
 		}
 	}

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -78,7 +79,6 @@ namespace MelodyEngine
 		public static IceScene LoadScene(string sceneFilePath, bool initializeContent)
 		{
 			IceScene scene = new IceScene(Path.GetFileNameWithoutExtension(sceneFilePath));
-			scene.FileName = sceneFilePath;
 
 			lock (Scenes)
 				Scenes.Add(scene);
@@ -252,21 +252,18 @@ namespace MelodyEngine
 	public class IceScene
 	{
 		public string Name;
-		public string FileName;
 		public bool Enabled = true;
 		public bool WillRenderNotActive;
-		public bool IsContentInitialized;
-		public bool IsInitialized;
-		public string ContentDirectory;
 		public Color ClearColor = Color.Black;
 
 		public List<SceneItem> SceneItems = new List<SceneItem>();
 		public List<IceSceneComponent> SceneComponents = new List<IceSceneComponent>();
-		public List<Material> Materials = new List<Material>();
+		private List<Material> materials = new List<Material>();
 		public List<Camera> ActiveCameras = new List<Camera>();
 
 		private List<SceneItem> pendingItems = new List<SceneItem>();
-		private Dictionary<string, SceneItem> templates = new Dictionary<string, SceneItem>();
+		/// <summary>The items the scene holds by name (blank ones made on first lookup).</summary>
+		private Dictionary<string, SceneItem> heldItems = new Dictionary<string, SceneItem>();
 
 		public IceScene(string name)
 		{
@@ -274,16 +271,13 @@ namespace MelodyEngine
 			ActiveCameras.Add(new Camera());
 		}
 
-		/// <summary>Loads the scene's content (it holds none: engine scene files are not read).</summary>
+		/// <summary>Loads the scene's content: it holds none (engine scene files are not read).</summary>
 		public void InitializeContent(IServiceProvider services, string contentDirectory)
 		{
-			ContentDirectory = contentDirectory;
-			IsContentInitialized = true;
 		}
 
 		public void Initialize()
 		{
-			IsInitialized = true;
 			RegisterPendingItems();
 		}
 
@@ -293,84 +287,82 @@ namespace MelodyEngine
 			{
 				SceneItems.Clear();
 				pendingItems.Clear();
+				heldItems.Clear();
 			}
 			SceneComponents.Clear();
-			IsContentInitialized = false;
-			IsInitialized = false;
 		}
 
 		/// <summary>
-		/// The item of that name and type; when the scene holds none, a blank one is created under
-		/// that name and registered, so later lookups give the same item.
+		/// The item of that name and type the scene holds (else one registered under that name);
+		/// when there is none, a blank one is made under that name and registered in the scene, so
+		/// later lookups give the same item.
 		/// </summary>
 		public T GetSceneItem<T>(string name) where T : SceneItem, new()
 		{
-			lock (SceneItems)
-			{
-				foreach (SceneItem item in SceneItems)
-				{
-					if (item.Name == name && item is T)
-						return (T)item;
-				}
-				foreach (SceneItem item in pendingItems)
-				{
-					if (item.Name == name && item is T)
-						return (T)item;
-				}
-			}
-
-			T blank = SceneItem.CreateBlank<T>(name);
-			RegisterSceneItemNow(blank);
-			return blank;
+			return (T)GetHeldItem<T>(name, true);
 		}
 
 		/// <summary>
-		/// A copy of the scene's item of that name (not registered). When the scene holds none, a
-		/// blank template is made under that name and kept for the next copies.
+		/// A copy (not registered) of the item of that name the scene holds; when it holds none, a
+		/// blank one is made under that name first.
 		/// </summary>
 		public T CreateCopy<T>(string name) where T : SceneItem, new()
 		{
-			SceneItem template = null;
+			return (T)GetHeldItem<T>(name, false).CreateCopy();
+		}
+
+		private SceneItem GetHeldItem<T>(string name, bool lookInRegisteredItems) where T : SceneItem, new()
+		{
+			string key = typeof(T).FullName + "/" + name;
+			SceneItem item;
 
 			lock (SceneItems)
 			{
-				foreach (SceneItem item in SceneItems)
+				if (heldItems.TryGetValue(key, out item))
+					return item;
+
+				if (lookInRegisteredItems)
 				{
-					if (item.Name == name && item is T)
+					foreach (SceneItem registered in SceneItems)
 					{
-						template = item;
-						break;
+						if (registered.Name == name && registered is T)
+							return registered;
+					}
+					foreach (SceneItem registered in pendingItems)
+					{
+						if (registered.Name == name && registered is T)
+							return registered;
 					}
 				}
 
-				if (template == null && !templates.TryGetValue(name, out template))
-				{
-					template = SceneItem.CreateBlank<T>(name);
-					templates[name] = template;
-				}
+				item = SceneItem.CreateBlank<T>(name);
+				heldItems[key] = item;
 			}
 
-			return (T)template.CreateCopy();
+			RegisterSceneItemNow(item);
+			return item;
 		}
 
+		/// <summary>The material of that name (a blank one, kept, when there is none).</summary>
 		public Material GetMaterial(string name)
 		{
-			lock (Materials)
+			lock (materials)
 			{
-				foreach (Material material in Materials)
+				// The scene holds no materials of its own but blank ones: a global one of that name comes first.
+				for (int i = SceneManager.GlobalDataHolder.Materials.Count - 1; i >= 0; i--)
 				{
-					if (material.Name == name)
-						return material;
+					if (SceneManager.GlobalDataHolder.Materials[i].Name == name)
+						return SceneManager.GlobalDataHolder.Materials[i];
 				}
 
-				foreach (Material material in SceneManager.GlobalDataHolder.Materials)
+				foreach (Material material in materials)
 				{
 					if (material.Name == name)
 						return material;
 				}
 
 				Material blank = Material.CreateBlank(name);
-				Materials.Add(blank);
+				materials.Add(blank);
 				return blank;
 			}
 		}
@@ -403,16 +395,6 @@ namespace MelodyEngine
 			item.OnRegister();
 		}
 
-		public void UnregisterSceneItem(SceneItem item)
-		{
-			lock (SceneItems)
-			{
-				SceneItems.Remove(item);
-				pendingItems.Remove(item);
-			}
-			item.IsRegistered = false;
-		}
-
 		/// <summary>Attaches a scene component: it gets this scene as Owner and its OnRegister runs.</summary>
 		public void RegisterComponent(IceSceneComponent component)
 		{
@@ -429,6 +411,27 @@ namespace MelodyEngine
 					return (T)component;
 			}
 			return null;
+		}
+
+		/// <summary>Draws the visible items on visible layers, layer by layer.</summary>
+		public void Draw(float elapsed)
+		{
+			SceneItem[] items;
+			lock (SceneItems)
+			{
+				items = SceneItems.ToArray();
+			}
+
+			List<SceneItem> visible = new List<SceneItem>();
+			foreach (SceneItem item in items)
+			{
+				if (item.Visible && !item.MarkForDelete && DrawingManager.GetLayerVisibility(item.Layer))
+					visible.Add(item);
+			}
+
+			// A stable sort keeps the registration order within a layer.
+			foreach (SceneItem item in visible.OrderBy(item => item.Layer))
+				item.Draw(elapsed);
 		}
 
 		private void RegisterPendingItems()
@@ -496,7 +499,7 @@ namespace MelodyEngine
 		public bool MarkForDelete;
 		/// <summary>When set, the scene updates the item only while it is visible.</summary>
 		public bool UpdateOnlyIfVisible = true;
-		public bool IsRegistered;
+		internal bool IsRegistered;
 		public IceScene SceneParent;
 		public List<IceComponent> Components = new List<IceComponent>();
 

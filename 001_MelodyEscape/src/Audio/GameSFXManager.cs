@@ -89,7 +89,7 @@ namespace MelodyEscape.Audio
 				// centred.
 				pan = 0f;
 
-				if (obstacleType >= ObstacleType.LightOrbAvoidable)
+				if (obstacleType >= ObstacleType.LightOrbDown)
 				{
 					OrbsSoundEffect.Play(vol, pan, SOUND_PAN_OBSTACLE);
 				}
@@ -132,7 +132,7 @@ namespace MelodyEscape.Audio
 			{
 				float vol = GetSFXVolume();
 				vol *= 0.7f + ((int)intensity * 0.1f);
-				if (obstacleType >= ObstacleType.LightOrbAvoidable)
+				if (obstacleType >= ObstacleType.LightOrbDown)
 				{
 					ObstacleFailedSoundEffect.Play(vol, SOUND_PAN_DEFAULT, SOUND_PAN_LIGHT_ORB);
 				}

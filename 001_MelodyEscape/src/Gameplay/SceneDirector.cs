@@ -212,7 +212,7 @@ namespace MelodyEscape.Gameplay
                     // rendering flags; both slots must be loaded.
                     this.Scenes[(int)GameScene.Track].WillRenderNotActive = false;
 
-                    this.Scenes[(int)GameScene.TitleScreen].WillRenderNotActive = false;
+                    this.Scenes[(int)GameScene.MainMenu].WillRenderNotActive = false;
                     this.BaseInterfaceScene.WillRenderNotActive = true;
 
                     // Only leaving the actual track stops its sound effects and pad vibrations;

@@ -549,6 +549,10 @@ namespace MelodyEscape.Gameplay
             // The pad must not see keys pressed in the menu as game input
             VirtualPad.Reset();
 
+            // The time spent in the menu is no frame time
+            fpsFrames = 0;
+            fpsStopwatch.Restart();
+
             if (State == TrackState.Playing && musicStarted && !hasEnded)
             {
                 MelodyReactor.AudioEngine.PlayMusicFile();

@@ -251,7 +251,7 @@ namespace MelodyEscape.Gameplay
                 }
 
                 var obstacleType = Obstacle.GetTypeFromTextID(obstacleID);
-                var obstacle = new Obstacle(Track, intensityLevel, startID, startID + size, obstacleType >= ObstacleType.SingleOrb);
+                var obstacle = new Obstacle(Track, intensityLevel, startID, startID + size, obstacleType >= ObstacleType.LightOrbDown);
                 obstacle.Type = obstacleType;
 
                 if (obstacleID == 'A') {

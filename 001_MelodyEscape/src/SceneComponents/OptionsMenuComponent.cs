@@ -164,7 +164,8 @@ namespace MelodyEscape.SceneComponents
 					SaveValues(pendingSettings);
 
 					if (pendingSettings.WindowMode != settings.WindowMode || pendingSettings.ResolutionWidth != settings.ResolutionWidth ||
-						pendingSettings.ResolutionHeight != settings.ResolutionHeight || pendingSettings.VSync != settings.VSync)
+						pendingSettings.ResolutionHeight != settings.ResolutionHeight || pendingSettings.VSync != settings.VSync ||
+						pendingSettings.KeepAspectRatio != settings.KeepAspectRatio)
 					{
 						// The new video mode is shown before it is kept.
 						settings.CopyVideoValuesTo(previousVideoSettings);
@@ -197,7 +198,8 @@ namespace MelodyEscape.SceneComponents
 		}
 
 		/// <summary>
-		/// Copies the edited groups into the settings, applies and saves them, and leaves.
+		/// Copies the edited groups into the settings, applies and saves them, and leaves. The video
+		/// values were applied already when they changed.
 		/// </summary>
 		void AcceptPendingSettings()
 		{
@@ -211,7 +213,6 @@ namespace MelodyEscape.SceneComponents
 			MGame.Instance.ApplyGeneralSettings();
 			MGame.Instance.ApplyPerformancesSettings();
 			MGame.Instance.ApplyControlSettings();
-			MGame.Instance.ApplyVideoSettings();
 			MGame.Instance.ApplyAudioSettings();
 			settings.Save();
 

@@ -75,7 +75,7 @@ namespace MelodyEscape.SceneComponents
             screenTint.Opacity = (byte)(initialOpacity - (initialOpacity * DelayCounter.GetLerpProgress()));
 
             // At zero the countdown is hidden before handing control back to the track scene.
-            if (DelayCounter.CurrentValue == 0f)
+            if (DelayCounter.CurrentValue == 0f && !MGame.Instance.SceneDirector.IsSwitchingScenes)
             {
                 countdownEntity.Visible = false;
                 MGame.Instance.SceneDirector.ShowScene(GameScene.Track);

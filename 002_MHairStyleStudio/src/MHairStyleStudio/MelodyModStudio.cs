@@ -2657,9 +2657,15 @@ namespace MHairStyleStudio
                     int total = (int) e.ChangedItem.Value;
 
                     // Keeps the node count between 2 and 20; out-of-range input reverts to the
-                    // previous value.
+                    // previous value, which the renderer still holds until the reload below (Mono's
+                    // grid passes the new value as OldValue).
                     if (total < 2 || total > 20)
-                        total = (int) e.OldValue;
+                    {
+                        bool isBack = CurrentHairStyleData.BackHairStyle.HairLocks.Contains(hairLock);
+                        HairStyleDefinition definition = isBack ? CurrentHairStyleData.BackHairStyle : CurrentHairStyleData.FrontHairStyle;
+                        Haircut haircut = isBack ? HairRenderer.HaircutBack : HairRenderer.HaircutFront;
+                        total = haircut.HairLocks[definition.HairLocks.IndexOf(hairLock)].Nodes;
+                    }
 
                     hairLock.TotalNodes = total;
                 }

@@ -15,6 +15,10 @@ namespace MHairStyleStudio.GraphicsDeviceControls
 
         ServiceContainer services = new ServiceContainer();
 
+        // Asks for a new paint about 60 times a second. A repaint asked for from within OnPaint
+        // would keep the other controls of the window from painting.
+        Timer repaintTimer;
+
         public GraphicsDevice GraphicsDevice
         {
             get { return graphicsDeviceService.GraphicsDevice; }
@@ -43,6 +47,11 @@ namespace MHairStyleStudio.GraphicsDeviceControls
                 services.AddService<IGraphicsDeviceService>(graphicsDeviceService);
 
                 Initialize();
+
+                repaintTimer = new Timer();
+                repaintTimer.Interval = 16;
+                repaintTimer.Tick += delegate { Invalidate(); };
+                repaintTimer.Start();
             }
 
             base.OnCreateControl();
@@ -50,6 +59,12 @@ namespace MHairStyleStudio.GraphicsDeviceControls
 
         protected override void Dispose(bool disposing)
         {
+            if (repaintTimer != null)
+            {
+                repaintTimer.Dispose();
+                repaintTimer = null;
+            }
+
             if (graphicsDeviceService != null)
             {
                 graphicsDeviceService.Release(disposing);
@@ -72,9 +87,6 @@ namespace MHairStyleStudio.GraphicsDeviceControls
             GraphicsDevice.Viewport = new Viewport(0, 0, Math.Max(ClientSize.Width, 1), Math.Max(ClientSize.Height, 1));
 
             Draw();
-
-            // Asks for the next paint right away, so the view keeps updating.
-            //TMP Invalidate();
         }
 
         protected abstract void Initialize();

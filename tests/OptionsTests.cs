@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using MelodyEngine;
+using MelodyEngine.SceneItems;
+using MelodyEscape.Audio;
+using MelodyEscape;
+using MelodyEscape.Drawing.GUI;
+using MelodyEscape.Gameplay;
+using MelodyEscape.SceneComponents;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+using Reactor = MelodyReactor.Reactor;
+
+namespace MelodyEscape.Tests
+{
+	/// <summary>
+	/// The options screen: settings edited, applied and saved, or cancelled.
+	/// </summary>
+	public class OptionsTests : IDisposable
+	{
+		private readonly string folder;
+		private readonly MGame game;
+
+		public OptionsTests()
+		{
+			folder = Path.Combine(Path.GetTempPath(), "OptionsTests_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+
+			// The game without its window: what the options screen and the non-video settings use.
+			game = (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
+			MGame.Instance = game;
+			game.LocalFilesDirectory = folder;
+			game.Settings = new MelodySettings();
+			game.MouseIdleCounter = new IceCounter(120f);
+			game.MelodyReactor = new Reactor();
+			game.SceneDirector = new SceneDirector(GameScene.GameLoading);
+			game.SceneDirector.InterfaceBackgroundParticles = SceneItem.CreateBlank<ParticleEffect>("Particles");
+			SceneManager.InitializeGlobal(new GameServiceContainer(), true, "Content");
+			game.UISFXManager = new UISFXManager();
+			game.UISFXManager.LoadContent();
+			game.SceneDirector.LoadScene(GameScene.Options, "Content/Scenes/Options.icescene").RegisterComponent(new OptionsMenuComponent());
+		}
+
+		public void Dispose()
+		{
+			MGame.Instance = null;
+			Track.ZoomLevel = 1f;
+			Directory.Delete(folder, true);
+		}
+
+		/// <summary>Shows the options screen from the given state, as the menus do.</summary>
+		private OptionsMenuComponent OpenOptionsFrom(GameState state)
+		{
+			game.GameState = state;
+			game.SceneDirector.ShowScene(GameScene.Options, true);
+			return game.SceneDirector.Scenes[(int)GameScene.Options].GetComponent<OptionsMenuComponent>();
+		}
+
+		private static void Choose(GUIMenu menu, string list, int itemID)
+		{
+			((GUIArrowList)menu.Items.Find(i => i.Name == list)).SelectItem(itemID);
+		}
+
+		[Fact]
+		public void AcceptedSettingIsAppliedAndSavedAndBackCancels()
+		{
+			string settingsFile = Path.Combine(folder, "settings.xml");
+
+			// From the main menu: zoom out, accept.
+			OptionsMenuComponent options = OpenOptionsFrom(GameState.MainMenu);
+			Choose(options.MainMenu, "Zoom Mode", (int)ZoomModes.ZoomOut);
+			options.MainMenu.ConfirmItemChoice(options.MainMenu.Items.FindIndex(i => i.Name == "ACCEPT CHANGES"));
+
+			Assert.Equal((int)ZoomModes.ZoomOut, game.Settings.ZoomMode);
+			Assert.Equal(0.75f, Track.ZoomLevel);
+			Assert.Contains("<ZoomMode>2</ZoomMode>", File.ReadAllText(settingsFile));
+			Assert.Equal(GameScene.MainMenu, game.SceneDirector.NextScene);
+
+			// From the pause menu: the lists show the saved value; a change then back leaves it all.
+			string saved = File.ReadAllText(settingsFile);
+			options = OpenOptionsFrom(GameState.TrackPause);
+			Assert.Equal((int)ZoomModes.ZoomOut, ((GUIArrowList)options.MainMenu.Items.Find(i => i.Name == "Zoom Mode")).SelectedItemID);
+			Choose(options.MainMenu, "Zoom Mode", (int)ZoomModes.ExtremeZoomIn);
+			Choose(options.MainMenu, "Music Volume", 3);
+			options.MainMenu.BackRequest(options.MainMenu, EventArgs.Empty);
+
+			Assert.Equal((int)ZoomModes.ZoomOut, game.Settings.ZoomMode);
+			Assert.Equal(100, game.Settings.MusicVolume);
+			Assert.Equal(0.75f, Track.ZoomLevel);
+			Assert.Equal(saved, File.ReadAllText(settingsFile));
+			Assert.Equal(GameScene.TrackPause, game.SceneDirector.NextScene);
+		}
+	}
+}
