@@ -1746,6 +1746,7 @@ namespace MelodyEscape
                         Track = NewTrack;
                         NewTrack = null;
                         Track.Initialize();
+                        SetWindowTitleWithTrackInfo();
                         SetState(GameState.TrackLoadedWaitingForInput);
                     }
                     else

@@ -55,7 +55,7 @@ namespace Microsoft.Xna.Framework
 		internal GameWindow()
 		{
 			form = new GameForm();
-			form.StartPosition = FormStartPosition.CenterScreen;
+			form.StartPosition = FormStartPosition.Manual;
 			form.FormBorderStyle = FormBorderStyle.FixedSingle;
 			form.MaximizeBox = false;
 			form.KeyDown += (s, e) => Keyboard.SetKey(e.KeyCode, true);
@@ -99,7 +99,7 @@ namespace Microsoft.Xna.Framework
 			}
 		}
 
-		/// <summary>Windowed: bordered, client area of the back buffer size. Full screen: borderless over the primary screen.</summary>
+		/// <summary>Windowed: bordered, client area of the back buffer size, centred. Full screen: borderless over the primary screen.</summary>
 		internal void ApplySize(int width, int height, bool fullScreen)
 		{
 			if (fullScreen)
@@ -112,6 +112,8 @@ namespace Microsoft.Xna.Framework
 				if (form.FormBorderStyle == FormBorderStyle.None)
 					form.FormBorderStyle = allowUserResizing ? FormBorderStyle.Sizable : FormBorderStyle.FixedSingle;
 				form.ClientSize = new System.Drawing.Size(width, height);
+				// Centred here rather than by the form at its first show, so bounds the game sets afterwards are kept.
+				form.Location = new System.Drawing.Point((Screen.PrimaryScreen.Bounds.Width - form.Width) / 2, (Screen.PrimaryScreen.Bounds.Height - form.Height) / 2);
 			}
 		}
 	}

@@ -20,7 +20,7 @@ namespace MelodyEscape.SceneComponents
     {
         /// <summary>
         /// Semicolon-separated patterns are split by GetFiles and searched one at a time. The
-        /// trailing semicolon yields an empty pattern at the end of the split.
+        /// empty pattern after the trailing semicolon is dropped by the split.
         /// </summary>
         public static string EXTENSIONS_SEARCH_PATTERN = "*.mp3;*.flac;*.ogg;*.wav;*.mp2;*.mp1;*.aiff;*.m2a;*.mpa;*.m1a;*.mpg;*.mpeg;*.aif;*.mp3pro;*.bwf;*.mus;*.wma;*.wmv;*.aac;*.adts;*.mp4;*.m4a;*.m4b;*.mov;*.avi;";
         public static string PLAYLIST_EXTENSIONS_SEARCH_PATTERN = "*.m3u;";
@@ -366,7 +366,7 @@ namespace MelodyEscape.SceneComponents
             List<string> results = new List<string>();
             // Each pattern is searched separately and then merged. The result is sorted, but a
             // file matching two patterns would appear twice.
-            foreach (string pattern in searchPattern.Split(';'))
+            foreach (string pattern in searchPattern.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 results.AddRange(Directory.GetFiles(directoryPath, pattern, searchOption));
             }

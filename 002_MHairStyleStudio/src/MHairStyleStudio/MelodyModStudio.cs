@@ -2413,6 +2413,8 @@ namespace MHairStyleStudio
             SelectedHairLock = null;
             toolStripButtonDelLock.Enabled = false;
 
+            // Mono's tree keeps a removed node as SelectedNode, so the selection is dropped first.
+            treeViewHairStyle.SelectedNode = null;
             treeViewHairStyle.Nodes.Clear();
 
             TreeNode frontHairRootNode = new TreeNode("Front Hairs Definition");
@@ -2784,6 +2786,7 @@ namespace MHairStyleStudio
 
         void saveToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            SaveModProjectDialog();
         }
 
         void saveAsToolStripMenuItem_Click(object sender, EventArgs e)

@@ -1,0 +1,269 @@
+using System;
+using System.ComponentModel;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using MelodyEscape;
+using MelodyHairStyle;
+using MHairStyleStudio;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace MelodyEscape.Tests
+{
+	/// <summary>
+	/// The mod studio's jobs, driven through its own handlers. The studio window is shown once (its view control
+	/// loads the content) with the install folder pointed at a temporary folder holding Mods/.
+	/// </summary>
+	public class StudioFixture : IDisposable
+	{
+		public readonly string InstallFolder;
+		public readonly MelodyModStudio Studio;
+
+		public StudioFixture()
+		{
+			InstallFolder = Path.Combine(Path.GetTempPath(), "StudioTests_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(InstallFolder, "Mods"));
+
+			// The studio runs without the game.
+			MGame.Instance = null;
+			MelodyModStudio.GAME_INSTALL_PATH = InstallFolder;
+			MelodyModStudio.ContentLoaded = false;
+
+			Studio = new MelodyModStudio();
+			Studio.Show();
+			Application.DoEvents();
+		}
+
+		public void Dispose()
+		{
+			Studio.Close();
+			Studio.Dispose();
+			Directory.Delete(InstallFolder, true);
+		}
+	}
+
+	public class StudioTests : IClassFixture<StudioFixture>
+	{
+		private readonly StudioFixture fixture;
+		private readonly MelodyModStudio studio;
+
+		public StudioTests(StudioFixture fixture)
+		{
+			this.fixture = fixture;
+			studio = fixture.Studio;
+		}
+
+		private object Call(string method, params object[] args)
+		{
+			MethodInfo info = typeof(MelodyModStudio).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			try
+			{
+				return info.Invoke(studio, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
+		}
+
+		private T Field<T>(string name)
+		{
+			return (T)typeof(MelodyModStudio).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(studio);
+		}
+
+		private string WritePng(string folder, string fileName, int width, int height)
+		{
+			Directory.CreateDirectory(folder);
+			string path = Path.Combine(folder, fileName);
+			using (var bitmap = new System.Drawing.Bitmap(width, height))
+				bitmap.Save(path, ImageFormat.Png);
+			return path;
+		}
+
+		private string ModFolder(string name)
+		{
+			return Path.Combine(fixture.InstallFolder, "Mods", name);
+		}
+
+		[Fact]
+		public void NewProjectAfterConfirmingResetsTheEditedHairStyle()
+		{
+			studio.LoadNewHairStyle();
+			Call("toolStripButtonAddLock_Click", null, EventArgs.Empty);
+			Assert.Equal(5, studio.CurrentHairStyleData.FrontHairStyle.HairLocks.Count);
+
+			// Answers the confirmation box with OK once it is up.
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form != studio && form.Modal)
+					{
+						timer.Stop();
+						form.DialogResult = DialogResult.OK;
+						return;
+					}
+				}
+			};
+			timer.Start();
+			Call("toolStripButtonNewModProject_Click", null, EventArgs.Empty);
+			timer.Dispose();
+
+			Assert.Equal(4, studio.CurrentHairStyleData.FrontHairStyle.HairLocks.Count);
+			Assert.Equal("Default", studio.CurrentHairStyleData.Name);
+			Assert.EndsWith("[Unsaved New Project]", studio.Text);
+		}
+
+		[Fact]
+		public void OpeningAModFolderLoadsItsSkinHairStyleAndColors()
+		{
+			string folder = ModFolder("Opened");
+			WritePng(folder, "character_skin.png", 64, 32);
+			var hairStyle = new HairStyleData();
+			hairStyle.FrontHairStyle.HairLocks = new System.Collections.Generic.List<HairLockDefinition>
+			{
+				new HairLockDefinition("Only Lock", 5, 0.5f, 0, new Vector2(3, 4), new Rectangle(0, 0, 20, 60))
+			};
+			hairStyle.BackHairStyle.HairLocks = new System.Collections.Generic.List<HairLockDefinition>();
+			hairStyle.Save(Path.Combine(folder, "hairstyle.xml"));
+			var colors = new StringBuilder();
+			for (int i = 0; i < 20; i++)
+				colors.AppendLine(i == 18 ? "Desc = Opened colours" : "Color" + i + " = " + (10 + i) + ",20,30");
+			File.WriteAllText(Path.Combine(folder, "colors.txt"), colors.ToString(), Encoding.Unicode);
+
+			Assert.True(studio.CheckForAndLoadModFiles(folder, Directory.GetFiles(folder)));
+
+			Assert.Equal("Opened", studio.CurrentSkinData.Name);
+			Assert.Equal(64, studio.CurrentSkinData.Material.Texture.Width);
+			Assert.Equal("Only Lock", Assert.Single(studio.CurrentHairStyleData.FrontHairStyle.HairLocks).Name);
+			Assert.Equal(new Color(10, 20, 30), studio.CurrentColorPaletteData.ObstacleColors[0]);
+			Assert.Equal("Opened colours", studio.CurrentColorPaletteData.Description);
+		}
+
+		[Fact]
+		public void SavingAModWritesItsFilesUnderMods()
+		{
+			studio.LoadNewHairStyle();
+			studio.LoadNewColorScheme();
+			string texture = WritePng(Path.Combine(fixture.InstallFolder, "textures"), "my_skin.png", 128, 128);
+			Call("LoadSkinTexture", texture, studio.CurrentSkinData, null);
+
+			Call("SaveModProject", "Saved", true, true, true);
+
+			string folder = ModFolder("Saved");
+			Assert.True(File.Exists(Path.Combine(folder, "character_skin.png")));
+			Assert.True(File.Exists(Path.Combine(folder, "skin_sprites_areas.xml")));
+			Assert.Equal(4, HairStyleData.Load(Path.Combine(folder, "hairstyle.xml")).FrontHairStyle.HairLocks.Count);
+			string[] colorLines = File.ReadAllLines(Path.Combine(folder, "colors.txt"), Encoding.Unicode);
+			Assert.Equal(20, colorLines.Length);
+			Assert.Equal("Desc = New color theme", colorLines[18]);
+			Assert.Equal("Saved", studio.CurrentModName);
+		}
+
+		[Fact]
+		public void ASkinTextureOver2048PixelsIsRefused()
+		{
+			object before = studio.CurrentSkinData.Material.Texture;
+			string texture = WritePng(Path.Combine(fixture.InstallFolder, "textures"), "too_wide.png", 2049, 4);
+
+			Exception refused = Assert.ThrowsAny<Exception>(() => Call("LoadSkinTexture", texture, studio.CurrentSkinData, null));
+
+			Assert.Contains("Invalid texture size (2049x4)", refused.Message);
+			Assert.Contains("cannot be larger than 2048 pixels", refused.Message);
+			Assert.Same(before, studio.CurrentSkinData.Material.Texture);
+		}
+
+		/// <summary>
+		/// As Mono's property grid does: it sets the value on the lock first and then reports the change, with the
+		/// new value also given as the old one.
+		/// </summary>
+		private void EditTotalNodes(HairLockDefinition hairLock, int value)
+		{
+			hairLock.TotalNodes = value;
+			var item = new EditedGridItem(TypeDescriptor.GetProperties(hairLock)["TotalNodes"], value);
+			Call("propertyGrid_PropertyValueChanged", Field<PropertyGrid>("propertyGridHair"), new PropertyValueChangedEventArgs(item, value));
+		}
+
+		[Fact]
+		public void AHairLockIsAddedEditedWithinTwoToTwentyNodesAndDeleted()
+		{
+			studio.LoadNewHairStyle();
+			var tree = Field<TreeView>("treeViewHairStyle");
+
+			// With the back definition selected, the new lock goes there.
+			tree.SelectedNode = tree.Nodes[1];
+			Call("toolStripButtonAddLock_Click", null, EventArgs.Empty);
+			HairLockDefinition hairLock = studio.CurrentHairStyleData.BackHairStyle.HairLocks[3];
+			Assert.Equal("New Lock", hairLock.Name);
+			Field<PropertyGrid>("propertyGridHair").SelectedObject = hairLock;
+
+			EditTotalNodes(hairLock, 25);
+			Assert.Equal(8, hairLock.TotalNodes);
+			EditTotalNodes(hairLock, 1);
+			Assert.Equal(8, hairLock.TotalNodes);
+			EditTotalNodes(hairLock, 12);
+			Assert.Equal(12, hairLock.TotalNodes);
+			Assert.Equal(12, studio.HairRenderer.HaircutBack.HairLocks[3].Nodes);
+
+			tree.SelectedNode = tree.Nodes[1].Nodes[3];
+			Call("toolStripButtonDelLock_Click", null, EventArgs.Empty);
+			Assert.Equal(3, studio.CurrentHairStyleData.BackHairStyle.HairLocks.Count);
+			Assert.Equal(3, studio.HairRenderer.HaircutBack.HairLocks.Count);
+		}
+
+		private class EditedGridItem : GridItem
+		{
+			private readonly PropertyDescriptor descriptor;
+			private readonly object value;
+
+			public EditedGridItem(PropertyDescriptor descriptor, object value)
+			{
+				this.descriptor = descriptor;
+				this.value = value;
+			}
+
+			public override GridItemCollection GridItems { get { return null; } }
+			public override GridItemType GridItemType { get { return GridItemType.Property; } }
+			public override string Label { get { return descriptor.Name; } }
+			public override GridItem Parent { get { return null; } }
+			public override PropertyDescriptor PropertyDescriptor { get { return descriptor; } }
+			public override object Value { get { return value; } }
+			public override bool Select() { return true; }
+		}
+
+		[Fact]
+		public void ColourEditsByRgbLightnessAndPickerChangeColorsTxt()
+		{
+			studio.LoadNewColorScheme();
+			var list = Field<ListBox>("listBoxColorElements");
+
+			// RGB sliders on ObstacleColorUp.
+			list.SelectedIndex = 0;
+			Field<TrackBar>("trackBarColorRed").Value = 10;
+			Field<TrackBar>("trackBarColorGreen").Value = 20;
+			Field<TrackBar>("trackBarColorBlue").Value = 30;
+			Call("trackBarColor_Scroll", null, EventArgs.Empty);
+
+			// Picker on ObstacleColorDown: x 120 of 240 is hue 0.5, the top row full saturation.
+			list.SelectedIndex = 1;
+			studio.OnColorControlPicked(120, 0);
+			Color picked = studio.HSL2RGB(0.5, 1.0, studio.ControlLum);
+
+			// Lightness slider on ObstacleColorLeft: full lightness is white.
+			list.SelectedIndex = 2;
+			Field<TrackBar>("trackBarLum").Value = 240;
+			Call("trackBarLum_Scroll", null, EventArgs.Empty);
+
+			Call("SaveModProject", "Colours", false, false, true);
+
+			string[] lines = File.ReadAllLines(Path.Combine(ModFolder("Colours"), "colors.txt"), Encoding.Unicode);
+			Assert.Equal("ObstacleColorUp = 10,20,30", lines[0]);
+			Assert.Equal("ObstacleColorDown = " + picked.R + "," + picked.G + "," + picked.B, lines[1]);
+			Assert.Equal("ObstacleColorLeft = 255,255,255", lines[2]);
+		}
+	}
+}
