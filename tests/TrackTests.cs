@@ -57,7 +57,7 @@ namespace MelodyEscape.Tests
         /// A 16 second mono WAV: a click every half second, quiet, then loud, then quiet again, each click on one
         /// of four pitches, and a held note near the end.
         /// </summary>
-        string WriteClickTrack()
+        internal static string WriteClickTrack(string folder)
         {
             const int rate = 22050;
             const int seconds = 16;
@@ -97,7 +97,7 @@ namespace MelodyEscape.Tests
             return path;
         }
 
-        MelodyReactor.MusicData Analyse(string path)
+        internal static MelodyReactor.MusicData Analyse(MGame game, string path)
         {
             var engine = game.MelodyReactor.AudioEngine;
             engine.SetMusicFile(path);
@@ -105,6 +105,29 @@ namespace MelodyEscape.Tests
             Assert.True(engine.AnalyzeMusicFile(), engine.LastError);
 
             return engine.MusicData;
+        }
+
+        /// <summary>
+        /// The Track scene content, loaded the way the game loads it, with the Melody entity.
+        /// </summary>
+        internal static void LoadTrackScene(MGame game, GraphicsDevice device)
+        {
+            DrawingManager.LoadContent(device);
+            SceneManager.InitializeGlobal(new GameServiceContainer(), true, "Content");
+            MRenderTargetsManager.LoadContent(device);
+
+            game.SceneDirector = new SceneDirector(GameScene.Track);
+            game.TrackScene = game.SceneDirector.LoadScene(GameScene.Track, "Content/Scenes/Track.icescene");
+
+            Track.LoadContent(device);
+            game.ModsManager = new ModsManager();
+            game.ModsManager.LoadDefaultData();
+
+            CompositeEntity melodyEntity = game.TrackScene.CreateCopy<CompositeEntity>("Melody");
+            melodyEntity.AddComponent(new Melody());
+            game.Melody = melodyEntity.GetComponent<Melody>();
+            game.Melody.LoadDynamicHairTexture();
+            game.TrackScene.RegisterSceneItemNow(melodyEntity);
         }
 
         static string Describe(Track track)
@@ -116,7 +139,7 @@ namespace MelodyEscape.Tests
         [Fact]
         public void GeneratedTrackIsWrittenToTheCacheAndReloadsToTheSameObstacles()
         {
-            var data = Analyse(WriteClickTrack());
+            var data = Analyse(game, WriteClickTrack(folder));
             var rules = DifficultyRules.DefaultDifficulties[(int)Difficulty.Medium];
             game.Settings.CacheTrackData = true;
 
@@ -142,29 +165,12 @@ namespace MelodyEscape.Tests
         [Fact]
         public void AutoplayTrackPlayedToItsEndHandsItsStatsOver()
         {
-            var data = Analyse(WriteClickTrack());
+            var data = Analyse(game, WriteClickTrack(folder));
 
-            // The Track scene content, loaded the way the game loads it
-            GraphicsDevice device = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.HiDef, new PresentationParameters());
-            DrawingManager.LoadContent(device);
-            SceneManager.InitializeGlobal(new GameServiceContainer(), true, "Content");
-            MRenderTargetsManager.LoadContent(device);
-
-            game.SceneDirector = new SceneDirector(GameScene.Track);
-            game.TrackScene = game.SceneDirector.LoadScene(GameScene.Track, "Content/Scenes/Track.icescene");
+            LoadTrackScene(game, new GraphicsDevice(GraphicsAdapter.DefaultAdapter, GraphicsProfile.HiDef, new PresentationParameters()));
             IceScene statsScene = game.SceneDirector.LoadScene(GameScene.TrackEndStats, "Content/Scenes/TrackEndStats.icescene");
             TrackEndStatsComponent stats = new TrackEndStatsComponent();
             statsScene.SceneComponents.Add(stats);
-
-            Track.LoadContent(device);
-            game.ModsManager = new ModsManager();
-            game.ModsManager.LoadDefaultData();
-
-            CompositeEntity melodyEntity = game.TrackScene.CreateCopy<CompositeEntity>("Melody");
-            melodyEntity.AddComponent(new Melody());
-            game.Melody = melodyEntity.GetComponent<Melody>();
-            game.Melody.LoadDynamicHairTexture();
-            game.TrackScene.RegisterSceneItemNow(melodyEntity);
 
             var rules = DifficultyRules.DefaultDifficulties[(int)Difficulty.Autoplay];
             Track track = new Track(game.Melody, game.MelodyReactor, data, Difficulty.Autoplay, rules, SyncMethod.Tempo);
