@@ -5,7 +5,9 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using MelodyEngine.Drawing;
 using MelodyEscape;
+using MelodyEscape.Gameplay;
 using MelodyHairStyle;
 using MHairStyleStudio;
 using Microsoft.Xna.Framework;
@@ -83,6 +85,32 @@ namespace MelodyEscape.Tests
 			return path;
 		}
 
+		/// <summary>
+		/// Clicks the handler and, once its modal box is up, lets the user act on it; returns that box.
+		/// </summary>
+		private Form WhileModal(Action<Form> user, string handler, EventArgs args = null)
+		{
+			Form shown = null;
+			var timer = new Timer { Interval = 200 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form != studio && form.Modal)
+					{
+						timer.Stop();
+						shown = form;
+						user(form);
+						return;
+					}
+				}
+			};
+			timer.Start();
+			Call(handler, null, args ?? EventArgs.Empty);
+			timer.Dispose();
+			return shown;
+		}
+
 		private string ModFolder(string name)
 		{
 			return Path.Combine(fixture.InstallFolder, "Mods", name);
@@ -95,23 +123,8 @@ namespace MelodyEscape.Tests
 			Call("toolStripButtonAddLock_Click", null, EventArgs.Empty);
 			Assert.Equal(5, studio.CurrentHairStyleData.FrontHairStyle.HairLocks.Count);
 
-			// Answers the confirmation box with OK once it is up.
-			var timer = new Timer { Interval = 200 };
-			timer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (form != studio && form.Modal)
-					{
-						timer.Stop();
-						form.DialogResult = DialogResult.OK;
-						return;
-					}
-				}
-			};
-			timer.Start();
-			Call("toolStripButtonNewModProject_Click", null, EventArgs.Empty);
-			timer.Dispose();
+			// Answers the confirmation box with OK.
+			WhileModal(form => form.DialogResult = DialogResult.OK, "toolStripButtonNewModProject_Click");
 
 			Assert.Equal(4, studio.CurrentHairStyleData.FrontHairStyle.HairLocks.Count);
 			Assert.Equal("Default", studio.CurrentHairStyleData.Name);
@@ -264,6 +277,175 @@ namespace MelodyEscape.Tests
 			Assert.Equal("ObstacleColorUp = 10,20,30", lines[0]);
 			Assert.Equal("ObstacleColorDown = " + picked.R + "," + picked.G + "," + picked.B, lines[1]);
 			Assert.Equal("ObstacleColorLeft = 255,255,255", lines[2]);
+		}
+
+		[Fact]
+		public void TheSpriteAreaToolChangesASkinAreaAndTheHeadShowingIt()
+		{
+			string folder = ModFolder("Areas");
+			WritePng(folder, "character_skin.png", 64, 64);
+			File.WriteAllText(Path.Combine(folder, "skin_sprites_areas.xml"), "<Areas><Area Key=\"head_A\" X=\"0\" Y=\"0\" W=\"16\" H=\"16\" PX=\"8\" PY=\"8\" /></Areas>");
+			Assert.True(studio.CheckForAndLoadModFiles(folder, Directory.GetFiles(folder)));
+			var tree = Field<TreeView>("treeViewSkinParts");
+			tree.SelectedNode = tree.Nodes[0].Nodes[0];
+
+			// In the tool the user types X 4 and pivot X 2 in its grid, then OK.
+			WhileModal(form =>
+			{
+				object area = ((PropertyGrid)form.Controls.Find("propertyGrid", true)[0]).SelectedObject;
+				TypeDescriptor.GetProperties(area)["X"].SetValue(area, 4);
+				TypeDescriptor.GetProperties(area)["PivotX"].SetValue(area, 2f);
+				((Button)form.Controls.Find("buttonOK", true)[0]).PerformClick();
+			}, "toolStripButtonSkinSelectRect_Click");
+
+			var head_A = studio.CurrentSkinData.Material.Areas["head_A"];
+			Assert.Equal(new Rectangle(4, 0, 16, 16), head_A.Rectangle);
+			Assert.Equal(new Vector2(2, 8), head_A.Pivot);
+			var head = (MelodyEngine.SceneItems.Sprite)studio.TrackScene.SceneItems.Find(item => item.Name == "HeadSprite");
+			Assert.Equal(new Rectangle(4, 0, 16, 16), head.SourceRectangle);
+		}
+
+		[Fact]
+		public void PreviewAnimationsPlayOnMelody()
+		{
+			Call("toolStripButtonSkinPlayAnimJogging_Click", null, EventArgs.Empty);
+			Assert.Equal(Anim.Jogging, studio.Melody.CurrentAnim);
+			Assert.False(Field<ToolStripButton>("toolStripButtonSkinPlayAnimJogging").Enabled);
+
+			var list = Field<ToolStripSplitButton>("toolStripSplitButtonSkinPlayAnimList");
+			Call("toolStripSplitButtonSkinPlayAnimList_DropDownItemClicked", list, new ToolStripItemClickedEventArgs(list.DropDownItems[(int)Anim.Walking]));
+			Assert.Equal(Anim.Walking, studio.Melody.CurrentAnim);
+			Assert.Equal("Walking", list.Text);
+		}
+
+		[Fact]
+		public void AChosenHairTextureDrawsTheHairAndIsSavedWithTheMod()
+		{
+			studio.LoadNewHairStyle();
+			string texture = WritePng(Path.Combine(fixture.InstallFolder, "textures"), "my_hair.png", 256, 128);
+
+			// In the open box the user types the file name, then Open.
+			WhileModal(form =>
+			{
+				foreach (Control control in form.Controls)
+				{
+					if (control.GetType() == typeof(ComboBox) && control.Text == "")
+						control.Text = texture;
+				}
+				foreach (Control control in form.Controls)
+				{
+					if (control is Button && control.Text == "Open")
+						((Button)control).PerformClick();
+				}
+			}, "toolStripButtonSelectTexture_Click");
+
+			Assert.Equal(256, studio.HairRenderer.HairTexture.Width);
+			Call("SaveModProject", "Haired", false, true, false);
+			Assert.True(File.Exists(Path.Combine(ModFolder("Haired"), "hairstyle.png")));
+		}
+
+		[Fact]
+		public void DraggingInTheHairViewMovesTheSelectedLocksAnchor()
+		{
+			studio.LoadNewHairStyle();
+			var tree = Field<TreeView>("treeViewHairStyle");
+			tree.SelectedNode = tree.Nodes[0].Nodes[0];
+			HairLockDefinition hairLock = studio.CurrentHairStyleData.FrontHairStyle.HairLocks[0];
+			Vector2 before = hairLock.AnchorPosition;
+
+			Control view = Field<Control>("hairStyleEditorViewControl");
+			Action<string, int, int> mouse = (name, x, y) => typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(view, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+			mouse("OnMouseDown", 100, 50);
+			mouse("OnMouseMove", 103, 48);
+			mouse("OnMouseMove", 110, 48);
+			mouse("OnMouseUp", 110, 48);
+
+			Assert.Equal(before + new Vector2(10, -2), hairLock.AnchorPosition);
+			Assert.Equal(hairLock.AnchorPosition, studio.HairRenderer.HaircutFront.HairLocks[0].AnchorPos);
+		}
+
+		[Fact]
+		public void AColourChosenInTheColourDialogIsApplied()
+		{
+			studio.LoadNewColorScheme();
+			Field<ListBox>("listBoxColorElements").SelectedIndex = 3;
+			System.Drawing.Color chosen = System.Drawing.Color.Empty;
+
+			// The user double-clicks ObstacleColorRight, clicks a base colour other than white, then OK.
+			WhileModal(form =>
+			{
+				foreach (Control swatch in System.Linq.Enumerable.SelectMany(System.Linq.Enumerable.Cast<Control>(form.Controls), c => System.Linq.Enumerable.Cast<Control>(c.Controls)))
+				{
+					var color = swatch.GetType().GetField("internalcolor", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(swatch);
+					if (color != null && (System.Drawing.Color)color != System.Drawing.Color.White)
+					{
+						chosen = (System.Drawing.Color)color;
+						typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(swatch, new object[] { EventArgs.Empty });
+						break;
+					}
+				}
+				foreach (Control button in form.Controls)
+					if (button is Button && button.Text == "OK")
+						((Button)button).PerformClick();
+			}, "listBoxColorElements_MouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+
+			Assert.Equal(new Color(chosen.R, chosen.G, chosen.B), studio.CurrentColorPaletteData.ObstacleColors[3]);
+		}
+
+		[Fact]
+		public void TheEditedColourDescriptionIsSavedInColorsTxt()
+		{
+			studio.LoadNewColorScheme();
+			Field<TextBox>("textBoxColorDescription").Text = "  Night sky  ";
+
+			Call("SaveModProject", "Described", false, false, true);
+
+			string[] lines = File.ReadAllLines(Path.Combine(ModFolder("Described"), "colors.txt"), Encoding.Unicode);
+			Assert.Equal("Desc = Night sky", lines[18]);
+		}
+
+		[Fact]
+		public void BloomTogglesPostProcessingOffAndOn()
+		{
+			DrawingManager.PostProcessingQuality = DrawingManager.PostProcessingQualityType.Low;
+			var button = Field<ToolStripButton>("toolStripButtonToggleBloom");
+
+			Call("toolStripButtonToggleBloom_Click", null, EventArgs.Empty);
+			Assert.Equal(DrawingManager.PostProcessingQualityType.None, DrawingManager.PostProcessingQuality);
+			Assert.Equal("Bloom: [Off]", button.Text);
+			Call("toolStripButtonToggleBloom_Click", null, EventArgs.Empty);
+			Assert.Equal(DrawingManager.PostProcessingQualityType.High, DrawingManager.PostProcessingQuality);
+			Assert.Equal("Bloom: [On]", button.Text);
+		}
+
+		[Fact]
+		public void SlowMotionSlowsMelodysAnimationsAndBack()
+		{
+			Call("toolStripButtonSlowMo_Click", null, EventArgs.Empty);
+			Assert.Equal(0.2f, studio.MelodyEntity.AnimationSpeed);
+			Assert.Equal("Slow-Motion: [On]", Field<ToolStripButton>("toolStripButtonSlowMo").Text);
+			Call("toolStripButtonSlowMo_Click", null, EventArgs.Empty);
+			Assert.Equal(1f, studio.MelodyEntity.AnimationSpeed);
+		}
+
+		[Fact]
+		public void AboutShowsTheAboutBox()
+		{
+			Form shown = WhileModal(form => form.Close(), "toolStripMenuItemAbout_Click");
+			Assert.IsType<AboutForm>(shown);
+		}
+
+		[Fact]
+		public void ExitClosesTheStudio()
+		{
+			// The close is refused here, as the other tests still use the window.
+			bool closing = false;
+			FormClosingEventHandler refuse = (sender, e) => { closing = true; e.Cancel = true; };
+			studio.FormClosing += refuse;
+			Call("exitToolStripMenuItem_Click", null, EventArgs.Empty);
+			studio.FormClosing -= refuse;
+			Assert.True(closing);
 		}
 	}
 }
