@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
-using System.Runtime.Serialization;
 using MelodyEngine;
 using MelodyEngine.SceneItems;
 using MelodyEscape;
 using MelodyEscape.Drawing;
 using MelodyEscape.Drawing.GUI;
 using MelodyEscape.Gameplay;
-using MelodyEscape.SceneComponents;
 using MelodyHairStyle;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -30,50 +27,13 @@ namespace MelodyEscape.Tests
 
 		public GameTests()
 		{
-			localDir = Path.Combine(Path.GetTempPath(), "melody-game-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(localDir);
+			localDir = TestGame.CreateFolder("melody-game-tests-");
 		}
 
 		public void Dispose()
 		{
 			MGame.Instance = null;
 			Directory.Delete(localDir, true);
-		}
-
-		/// <summary>
-		/// An MGame without a window, as far as the code under test needs one: its local files
-		/// directory, settings, scene director and interface colours.
-		/// </summary>
-		private MGame CreateGame()
-		{
-			MGame game = (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
-			game.LocalFilesDirectory = localDir;
-			game.Settings = new MelodySettings();
-			game.SceneDirector = new SceneDirector(GameScene.GameLoading);
-			game.SceneDirector.InterfaceBackgroundParticles = SceneItem.CreateBlank<ParticleEffect>("Particles");
-			MGame.Instance = game;
-			return game;
-		}
-
-		private static void LoadHighScores(MGame game)
-		{
-			// As the MGame constructor does, one file per difficulty.
-			game.HighScores = new HighScoresCollection[5];
-			for (int i = 0; i < game.HighScores.Length; i++)
-				game.HighScores[i] = new HighScoresCollection("hs_" + i + ".mel");
-		}
-
-		private static TrackEndStatsComponent ShowEndStats(Difficulty difficulty, string fileName, int score, int hearts)
-		{
-			IceScene scene = new IceScene("TrackEndStats");
-			TrackEndStatsComponent stats = new TrackEndStatsComponent();
-			scene.RegisterComponent(stats);
-			stats.Difficulty = difficulty;
-			stats.FileName = fileName;
-			stats.Score = score;
-			stats.HeartsScore = hearts;
-			stats.Activate();
-			return stats;
 		}
 
 		[Fact]
@@ -84,15 +44,15 @@ namespace MelodyEscape.Tests
 			string musicFile = Path.Combine(localDir, "Artist; Song.mp3");
 			string key = Path.GetFileNameWithoutExtension(musicFile);
 
-			MGame game = CreateGame();
-			LoadHighScores(game);
-			ShowEndStats(Difficulty.Intense, key, 1500, 4);
-			ShowEndStats(Difficulty.Intense, key, 900, 2);
-			ShowEndStats(Difficulty.Relaxing, key, 300, 6);
+			MGame game = TestGame.Create(localDir);
+			TestGame.LoadHighScores(game);
+			TestGame.ShowEndStats(Difficulty.Intense, key, 1500, 4);
+			TestGame.ShowEndStats(Difficulty.Intense, key, 900, 2);
+			TestGame.ShowEndStats(Difficulty.Relaxing, key, 300, 6);
 
 			// Restart: the collections read their files again.
-			game = CreateGame();
-			LoadHighScores(game);
+			game = TestGame.Create(localDir);
+			TestGame.LoadHighScores(game);
 
 			HighScoresCollection intense = game.HighScores[(int)Difficulty.Intense];
 			int id = intense.GetHighScoreID(key);
@@ -105,17 +65,12 @@ namespace MelodyEscape.Tests
 			Assert.Equal(-1, game.HighScores[(int)Difficulty.Medium].GetHighScoreID(key));
 
 			// A better score replaces the stored one and is kept across a restart.
-			ShowEndStats(Difficulty.Intense, key, 2000, 5);
-			game = CreateGame();
-			LoadHighScores(game);
+			TestGame.ShowEndStats(Difficulty.Intense, key, 2000, 5);
+			game = TestGame.Create(localDir);
+			TestGame.LoadHighScores(game);
 			intense = game.HighScores[(int)Difficulty.Intense];
 			Assert.Single(intense.HighScores);
 			Assert.Equal(2000, intense.HighScores[intense.GetHighScoreID(key)].Score);
-		}
-
-		private static void Invoke(MGame game, string method, params object[] args)
-		{
-			typeof(MGame).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(game, args);
 		}
 
 		[Fact]
@@ -128,13 +83,13 @@ namespace MelodyEscape.Tests
 			File.WriteAllText(second, "");
 			File.WriteAllText(gone, "");
 
-			MGame game = CreateGame();
-			Invoke(game, "LoadRecentsFile");
-			Invoke(game, "LoadFavoritesFile");
-			Invoke(game, "AddRecentFile", first);
-			Invoke(game, "AddRecentFile", gone);
-			Invoke(game, "AddRecentFile", second);
-			Invoke(game, "AddRecentFile", first);
+			MGame game = TestGame.Create(localDir);
+			TestGame.Invoke(game, "LoadRecentsFile");
+			TestGame.Invoke(game, "LoadFavoritesFile");
+			TestGame.Invoke(game, "AddRecentFile", first);
+			TestGame.Invoke(game, "AddRecentFile", gone);
+			TestGame.Invoke(game, "AddRecentFile", second);
+			TestGame.Invoke(game, "AddRecentFile", first);
 			game.AddFavoriteFile(second);
 			game.AddFavoriteFile(gone);
 			game.AddFavoriteFile(first);
@@ -142,21 +97,13 @@ namespace MelodyEscape.Tests
 			File.Delete(gone);
 
 			// Restart: the constructor loads both lists again.
-			game = CreateGame();
-			Invoke(game, "LoadRecentsFile");
-			Invoke(game, "LoadFavoritesFile");
+			game = TestGame.Create(localDir);
+			TestGame.Invoke(game, "LoadRecentsFile");
+			TestGame.Invoke(game, "LoadFavoritesFile");
 
 			Assert.Equal(new List<string> { first, second }, game.RecentFiles);
 			Assert.Equal(new List<string> { second }, game.FavoriteFiles);
 			Assert.True(game.IsFavoriteFile(second));
-		}
-
-		private static void WritePng(string path, int width, int height)
-		{
-			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height))
-			{
-				bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-			}
 		}
 
 		private static void WritePalette(string path)
@@ -182,10 +129,10 @@ namespace MelodyEscape.Tests
 				new HairLockDefinition("Lock A", 6, 0.5f, 0, new Vector2(10, 20), new Rectangle(0, 0, 16, 32))
 			};
 			hairStyle.Save(Path.Combine(modDir, ModsManager.HAIRSTYLE_FILENAMES[1]));
-			WritePng(Path.Combine(modDir, ModsManager.HAIRSTYLE_FILENAMES[0]), 64, 32);
+			TestGame.WritePng(Path.Combine(modDir, ModsManager.HAIRSTYLE_FILENAMES[0]), 64, 32);
 			WritePalette(Path.Combine(modDir, ModsManager.COLOR_PALETTE_FILENAME));
 
-			MGame game = CreateGame();
+			MGame game = TestGame.Create(localDir);
 			game.ModsManager = new ModsManager();
 			game.ModsManager.HairStylesManager.LoadDefaultHairStyles(new IceScene("Track"));
 			game.ModsManager.CheckForModFiles(modDir, Directory.GetFiles(modDir), 0);
@@ -235,7 +182,7 @@ namespace MelodyEscape.Tests
 		[Fact]
 		public void MenuItemShowsAndHidesItsTooltip()
 		{
-			CreateGame();
+			TestGame.Create(localDir);
 			IceScene scene = new IceScene("Menu");
 			GUIMenu menu = new GUIMenu(new Vector2(640, 360));
 			scene.RegisterSceneItemNow(menu);

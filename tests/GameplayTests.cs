@@ -32,8 +32,7 @@ namespace MelodyEscape.Tests
 
 		public GameplayTests()
 		{
-			folder = Path.Combine(Path.GetTempPath(), "GameplayTests_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
+			folder = TestGame.CreateFolder("GameplayTests_");
 
 			// The game with its window (its key events feed the keyboard) and the Track scene.
 			game = StartTests.CreateWindowedGame(folder, new CLIOptions());

@@ -1,16 +1,10 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
-using MelodyEngine;
-using MelodyEngine.SceneItems;
 using MelodyEscape;
-using MelodyEscape.Audio;
 using MelodyEscape.Drawing.GUI;
 using MelodyEscape.Gameplay;
 using MelodyEscape.SceneComponents;
-using Microsoft.Xna.Framework;
 using Xunit;
 
 using Reactor = MelodyReactor.Reactor;
@@ -29,8 +23,7 @@ namespace MelodyEscape.Tests
 
 		public MenuTests()
 		{
-			folder = Path.Combine(Path.GetTempPath(), "MenuTests_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
+			folder = TestGame.CreateFolder("MenuTests_");
 			settingsFile = Path.Combine(folder, "settings.xml");
 			CreateGame(new MelodySettings());
 		}
@@ -44,40 +37,25 @@ namespace MelodyEscape.Tests
 		}
 
 		/// <summary>
-		/// The game without its window as in OptionsTests, or the given one with its window; a restart
+		/// The shared game without its window, or the given one with its window; a restart
 		/// passes the settings read back.
 		/// </summary>
 		private void CreateGame(MelodySettings settings, MGame windowed = null)
 		{
-			game = windowed ?? (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
-			MGame.Instance = game;
-			game.LocalFilesDirectory = folder;
-			game.Settings = settings;
+			game = TestGame.Create(folder, settings, windowed);
 			game.Settings.MainMenuMusicMode = 0;
 			game.RefreshWorkshop = true;
-			game.MouseIdleCounter = new IceCounter(120f);
 			game.MelodyReactor = new Reactor();
-			game.SceneDirector = new SceneDirector(GameScene.GameLoading);
-			game.SceneDirector.InterfaceBackgroundParticles = SceneItem.CreateBlank<ParticleEffect>("Particles");
-			SceneManager.InitializeGlobal(new GameServiceContainer(), true, "Content");
-			game.UISFXManager = new UISFXManager();
-			game.UISFXManager.LoadContent();
+			TestGame.LoadMenus(game);
 			// As the constructor and Initialize do.
 			DifficultyRules.InitializeDefaultDifficulties();
 			game.ApplyCustomDifficultySettings();
 		}
 
-		private T Show<T>(GameScene scene, string file) where T : MBaseSceneComponent, new()
-		{
-			game.SceneDirector.LoadScene(scene, "Content/Scenes/" + file + ".icescene").RegisterComponent(new T());
-			game.SceneDirector.ShowScene(scene, true);
-			return game.SceneDirector.Scenes[(int)scene].GetComponent<T>();
-		}
-
 		[Fact]
 		public void MainMenuItemsReachTheirScreensAndTheDifficultyChoiceIsSaved()
 		{
-			MainMenuComponent menu = Show<MainMenuComponent>(GameScene.MainMenu, "MainMenu");
+			MainMenuComponent menu = TestGame.Show<MainMenuComponent>(game, GameScene.MainMenu, "MainMenu");
 			Assert.True(menu.DifficultyMenu.Items[(int)Difficulty.Medium].IsSelected);
 
 			menu.MainMenu.ConfirmItemChoice(1);
@@ -104,14 +82,14 @@ namespace MelodyEscape.Tests
 
 			// Restart: the saved difficulty is the one selected.
 			CreateGame(MelodySettings.LoadSettings());
-			menu = Show<MainMenuComponent>(GameScene.MainMenu, "MainMenu");
+			menu = TestGame.Show<MainMenuComponent>(game, GameScene.MainMenu, "MainMenu");
 			Assert.True(menu.DifficultyMenu.Items[(int)Difficulty.Intense].IsSelected);
 		}
 
 		[Fact]
 		public void CustomDifficultyIsSavedAndUsedForTheTrack()
 		{
-			CustomDifficultyComponent custom = Show<CustomDifficultyComponent>(GameScene.CustomDifficulty, "CustomDifficulty");
+			CustomDifficultyComponent custom = TestGame.Show<CustomDifficultyComponent>(game, GameScene.CustomDifficulty, "CustomDifficulty");
 			((GUIArrowList)custom.MainMenu.Items[4]).SelectItem((int)TempoAdjustments.ExtremeDensity);
 			((GUIArrowList)custom.MainMenu.Items[5]).SelectItem(2);
 			custom.MainMenu.ConfirmItemChoice(custom.MainMenu.Items.Count - 1);
@@ -132,12 +110,12 @@ namespace MelodyEscape.Tests
 		{
 			game.IsIntegratedGPU = true;
 			game.IsDedicatedGPUAvailable = true;
-			DualGPUMenuComponent warning = Show<DualGPUMenuComponent>(GameScene.DualGPUWarning, "DualGPU");
+			DualGPUMenuComponent warning = TestGame.Show<DualGPUMenuComponent>(game, GameScene.DualGPUWarning, "DualGPU");
 			int continueID = warning.AAMenu.Items.FindIndex(i => i.Name.StartsWith("CONTINUE"));
 			int ignoreID = warning.AAMenu.Items.FindIndex(i => i.Name.StartsWith("IGNORE"));
 
 			// After the splash screen the warning shows; continue leaves it on.
-			typeof(MGame).GetMethod("OnSplashScreenEnd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+			TestGame.Invoke(game, "OnSplashScreenEnd");
 			Assert.Equal(GameScene.DualGPUWarning, game.SceneDirector.NextScene);
 			warning.AAMenu.ConfirmItemChoice(continueID);
 			Assert.Equal(GameScene.MainMenu, game.SceneDirector.NextScene);
@@ -149,7 +127,7 @@ namespace MelodyEscape.Tests
 			CreateGame(MelodySettings.LoadSettings());
 			game.IsIntegratedGPU = true;
 			game.IsDedicatedGPUAvailable = true;
-			typeof(MGame).GetMethod("OnSplashScreenEnd", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+			TestGame.Invoke(game, "OnSplashScreenEnd");
 			Assert.Equal(GameScene.MainMenu, game.SceneDirector.NextScene);
 		}
 
@@ -160,7 +138,7 @@ namespace MelodyEscape.Tests
 			CreateGame(new MelodySettings(), StartTests.CreateWindowedGame(folder, new CLIOptions()));
 			game.Settings.ResumeDelay = false;
 
-			LowFPSMenuComponent prompt = Show<LowFPSMenuComponent>(GameScene.LowFPS, "LowFPS");
+			LowFPSMenuComponent prompt = TestGame.Show<LowFPSMenuComponent>(game, GameScene.LowFPS, "LowFPS");
 			int lowerID = prompt.AAMenu.Items.FindIndex(i => i.Name.StartsWith("LOWER"));
 			int ignoreID = prompt.AAMenu.Items.FindIndex(i => i.Name.StartsWith("IGNORE"));
 

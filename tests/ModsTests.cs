@@ -3,12 +3,10 @@ using System.IO;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Threading;
 using MelodyEngine;
 using MelodyEngine.SceneItems;
 using MelodyEscape;
-using MelodyEscape.Audio;
 using MelodyEscape.Drawing;
 using MelodyEscape.Drawing.GUI;
 using MelodyEscape.Gameplay;
@@ -31,32 +29,23 @@ namespace MelodyEscape.Tests
 
 		public ModsTests()
 		{
-			folder = Path.Combine(Path.GetTempPath(), "ModsTests_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
+			folder = TestGame.CreateFolder("ModsTests_");
 			// The game finds ./Mods/ under its working directory, the stand-in its folder from the variable.
 			startDirectory = Environment.CurrentDirectory;
 			Environment.CurrentDirectory = folder;
 			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(folder, "steam"));
 			SteamAPI.RestartAppIfNecessary(new AppId_t(480));
 
-			// The game without its window, as in OptionsTests, with the default mods data.
-			CreateGame((MGame)FormatterServices.GetUninitializedObject(typeof(MGame)));
+			// The shared game without its window, with the default mods data.
+			CreateGame(null);
 		}
 
 		private void CreateGame(MGame created)
 		{
-			game = created;
-			MGame.Instance = game;
-			game.LocalFilesDirectory = folder;
-			game.Settings = new MelodySettings();
-			game.MouseIdleCounter = new IceCounter(120f);
+			game = TestGame.Create(folder, null, created);
 			game.AppID_t = SteamUtils.GetAppID();
 			game.SteamAppID = game.AppID_t.m_AppId;
-			game.SceneDirector = new SceneDirector(GameScene.GameLoading);
-			game.SceneDirector.InterfaceBackgroundParticles = SceneItem.CreateBlank<ParticleEffect>("Particles");
-			SceneManager.InitializeGlobal(new GameServiceContainer(), true, "Content");
-			game.UISFXManager = new UISFXManager();
-			game.UISFXManager.LoadContent();
+			TestGame.LoadMenus(game);
 			game.ModsManager = new ModsManager();
 			game.ModsManager.SkinsManager.LoadDefaultSkins(new IceScene("Track"));
 			game.ModsManager.HairStylesManager.LoadDefaultHairStyles(new IceScene("Track"));
@@ -71,13 +60,6 @@ namespace MelodyEscape.Tests
 			Environment.CurrentDirectory = startDirectory;
 			Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", null);
 			Directory.Delete(folder, true);
-		}
-
-		private T Show<T>(GameScene scene, string file) where T : MBaseSceneComponent, new()
-		{
-			game.SceneDirector.LoadScene(scene, "Content/Scenes/" + file + ".icescene").RegisterComponent(new T());
-			game.SceneDirector.ShowScene(scene, true);
-			return game.SceneDirector.Scenes[(int)scene].GetComponent<T>();
 		}
 
 		/// <summary>Hands the stand-in's finished calls to the game, as MGame.Update does each frame.</summary>
@@ -111,19 +93,25 @@ namespace MelodyEscape.Tests
 			game.SceneDirector.LoadScene(GameScene.MainMenu, "Content/Scenes/MainMenu.icescene");
 		}
 
-		[Fact]
-		public void SkinHairStyleAndPaletteFromAModAreSavedAndAppliedAfterARestart()
+		/// <summary>The mod folder ./Mods/Neon/ with a skin, its sprite areas and a palette.</summary>
+		private static string WriteNeonMod()
 		{
 			string modDir = Path.Combine("Mods", "Neon");
 			Directory.CreateDirectory(modDir);
-			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(64, 32))
-				bitmap.Save(Path.Combine(modDir, "character_skin.png"), System.Drawing.Imaging.ImageFormat.Png);
+			TestGame.WritePng(Path.Combine(modDir, "character_skin.png"), 64, 32);
 			File.WriteAllText(Path.Combine(modDir, "skin_sprites_areas.xml"), "<Areas><Area Key=\"head\" X=\"0\" Y=\"0\" W=\"32\" H=\"32\" PX=\"16\" PY=\"16\" /></Areas>");
-			new MelodyHairStyle.HairStyleData().Save(Path.Combine(modDir, "hairstyle.xml"));
 			File.WriteAllLines(Path.Combine(modDir, "colors.txt"), Enumerable.Range(0, 20).Select(i => i == 18 ? "Description = Neon" : "Color = 10," + i + ",200"));
+			return modDir;
+		}
+
+		[Fact]
+		public void SkinHairStyleAndPaletteFromAModAreSavedAndAppliedAfterARestart()
+		{
+			string modDir = WriteNeonMod();
+			new MelodyHairStyle.HairStyleData().Save(Path.Combine(modDir, "hairstyle.xml"));
 
 			StartGame(new MelodySettings());
-			SkinsSelectionMenuComponent menu = Show<SkinsSelectionMenuComponent>(GameScene.SkinSelection, "SkinSelection");
+			SkinsSelectionMenuComponent menu = TestGame.Show<SkinsSelectionMenuComponent>(game, GameScene.SkinSelection, "SkinSelection");
 			GUIArrowList skins = (GUIArrowList)menu.MainMenu.Items[0];
 			GUIArrowList hairStyles = (GUIArrowList)menu.MainMenu.Items[1];
 			GUIArrowList palettes = (GUIArrowList)menu.MainMenu.Items[2];
@@ -145,7 +133,7 @@ namespace MelodyEscape.Tests
 			Assert.Equal(skins.Items.Length - 1, game.Melody.CurrentSkinID);
 			Assert.Equal(hairStyles.Items.Length - 1, game.Melody.CurrentHairStyleID);
 			Assert.Equal(new Color(40, 65, 109), game.InterfaceBackgroundColor);
-			menu = Show<SkinsSelectionMenuComponent>(GameScene.SkinSelection, "SkinSelection");
+			menu = TestGame.Show<SkinsSelectionMenuComponent>(game, GameScene.SkinSelection, "SkinSelection");
 			Assert.Equal("Dark", ((GUIArrowList)menu.MainMenu.Items[2]).Items[((GUIArrowList)menu.MainMenu.Items[2]).SelectedItemID]);
 
 			// VISIT THE STEAM WORKSHOP goes back to the main menu, with nothing to open the page here.
@@ -184,7 +172,7 @@ namespace MelodyEscape.Tests
 			Environment.CurrentDirectory = startDirectory;
 			CreateGame(StartTests.CreateWindowedGame(folder, new CLIOptions()));
 			game.MelodyReactor = new MelodyReactor.Reactor();
-			typeof(MGame).GetMethod("InitMelodyReactor", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
+			TestGame.Invoke(game, "InitMelodyReactor");
 			game.SceneDirector.LoadScene(GameScene.MainMenu, "Content/Scenes/MainMenu.icescene");
 			game.SceneDirector.LoadScene(GameScene.LatencyCalibration, "Content/Scenes/Calibration.icescene").RegisterComponent(new CalibrationMenuComponent());
 			CalibrationMenuComponent calibration = game.SceneDirector.Scenes[(int)GameScene.LatencyCalibration].GetComponent<CalibrationMenuComponent>();
@@ -219,16 +207,11 @@ namespace MelodyEscape.Tests
 		[Fact]
 		public void ModFolderIsUploadedAndLoadedBackIntoItsWorkshopFolder()
 		{
-			string modDir = Path.Combine("Mods", "Neon");
-			Directory.CreateDirectory(modDir);
-			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(64, 32))
-				bitmap.Save(Path.Combine(modDir, "character_skin.png"), System.Drawing.Imaging.ImageFormat.Png);
-			File.WriteAllText(Path.Combine(modDir, "skin_sprites_areas.xml"), "<Areas><Area Key=\"head\" X=\"0\" Y=\"0\" W=\"32\" H=\"32\" PX=\"16\" PY=\"16\" /></Areas>");
-			File.WriteAllLines(Path.Combine(modDir, "colors.txt"), Enumerable.Range(0, 20).Select(i => i == 18 ? "Description = Neon" : "Color = 10," + i + ",200"));
+			string modDir = WriteNeonMod();
 			File.WriteAllText(Path.Combine(modDir, "notes.txt"), "not part of the mod");
 
 			// Upload: the mod is chosen in the list and UPLOAD TO WORKSHOP confirmed.
-			ModUploadComponent upload = Show<ModUploadComponent>(GameScene.ModUpload, "ModUpload");
+			ModUploadComponent upload = TestGame.Show<ModUploadComponent>(game, GameScene.ModUpload, "ModUpload");
 			GUIMenu menu = upload.Owner.SceneItems.OfType<GUIMenu>().Single();
 			((GUIScrollList)menu.Items[0]).SelectCell(0);
 			menu.ConfirmItemChoice(1);
@@ -238,7 +221,7 @@ namespace MelodyEscape.Tests
 
 			// Loading: the subscribed item is downloaded and unpacked, then skin selection follows.
 			game.SceneDirector.LoadScene(GameScene.SkinSelection, "Content/Scenes/SkinSelection.icescene");
-			Show<ModLoadingComponent>(GameScene.ModLoading, "LoadingMods");
+			TestGame.Show<ModLoadingComponent>(game, GameScene.ModLoading, "LoadingMods");
 			RunCallbacks();
 			Assert.Equal(GameScene.SkinSelection, game.SceneDirector.CurrentScene);
 

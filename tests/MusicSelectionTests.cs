@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using MelodyEngine;
-using MelodyEngine.SceneItems;
 using MelodyEscape;
 using MelodyEscape.Drawing.GUI;
 using MelodyEscape.Gameplay;
@@ -27,8 +25,7 @@ namespace MelodyEscape.Tests
 
 		public MusicSelectionTests()
 		{
-			localDir = Path.Combine(Path.GetTempPath(), "melody-music-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(localDir);
+			localDir = TestGame.CreateFolder("melody-music-tests-");
 		}
 
 		public void Dispose()
@@ -40,26 +37,19 @@ namespace MelodyEscape.Tests
 		}
 
 		/// <summary>
-		/// As GameTests builds it, plus what music selection and the playlist use: the audio
+		/// The shared windowless game plus what music selection and the playlist use: the audio
 		/// engine, the lists the constructor loads and the field initialisers the uninitialised
 		/// object skips.
 		/// </summary>
 		private MGame CreateGame()
 		{
-			MGame game = (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
-			game.LocalFilesDirectory = localDir;
-			game.Settings = new MelodySettings();
-			game.SceneDirector = new SceneDirector(GameScene.GameLoading);
-			game.SceneDirector.InterfaceBackgroundParticles = SceneItem.CreateBlank<ParticleEffect>("Particles");
-			MGame.Instance = game;
+			MGame game = TestGame.Create(localDir);
 			game.MouseIdleCounter = new IceCounter(120f);
 			game.MouseIdleCounter.Empty();
 			game.PlaylistMusicFilenames = new List<string>();
 			game.FavoriteFiles = new List<string>();
 			game.RecentFiles = new List<string>();
-			game.HighScores = new HighScoresCollection[5];
-			for (int i = 0; i < game.HighScores.Length; i++)
-				game.HighScores[i] = new HighScoresCollection("hs_" + i + ".mel");
+			TestGame.LoadHighScores(game);
 			game.MelodyReactor = new Reactor();
 			game.MelodyReactor.Initialize(new BassAudioEngine(IntPtr.Zero));
 			return game;
@@ -127,17 +117,6 @@ namespace MelodyEscape.Tests
 			typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { args });
 		}
 
-		private static void EndTrackOnAutoplay()
-		{
-			// The end of a track on autoplay goes straight on to the next file.
-			IceScene scene = new IceScene("TrackEndStats");
-			TrackEndStatsComponent stats = new TrackEndStatsComponent();
-			scene.RegisterComponent(stats);
-			stats.Difficulty = Difficulty.Autoplay;
-			stats.FileName = "x";
-			stats.Activate();
-		}
-
 		[Fact]
 		public void DroppedFileStartsThatTrackAndSeveralBecomeAPlaylist()
 		{
@@ -157,11 +136,12 @@ namespace MelodyEscape.Tests
 				Assert.Equal("/music/a.ogg", game.MusicFilename);
 				Assert.True(game.IsInPlaylistMode());
 
+				// The end of a track on autoplay goes straight on to the next file.
 				game.FileDragged = false;
-				EndTrackOnAutoplay();
+				TestGame.ShowEndStats(Difficulty.Autoplay, "x", 0, 0);
 				Assert.True(game.FileDragged);
 				Assert.Equal("/music/b.mp3", game.MusicFilename);
-				EndTrackOnAutoplay();
+				TestGame.ShowEndStats(Difficulty.Autoplay, "x", 0, 0);
 				Assert.Equal("/music/c.wav", game.MusicFilename);
 				Assert.True(game.IsPlayingLastSongInPlaylist());
 

@@ -1,14 +1,9 @@
 using System;
 using System.IO;
-using System.Runtime.Serialization;
-using MelodyEngine;
-using MelodyEngine.SceneItems;
-using MelodyEscape.Audio;
 using MelodyEscape;
 using MelodyEscape.Drawing.GUI;
 using MelodyEscape.Gameplay;
 using MelodyEscape.SceneComponents;
-using Microsoft.Xna.Framework;
 using Xunit;
 
 using Reactor = MelodyReactor.Reactor;
@@ -25,21 +20,12 @@ namespace MelodyEscape.Tests
 
 		public OptionsTests()
 		{
-			folder = Path.Combine(Path.GetTempPath(), "OptionsTests_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
+			folder = TestGame.CreateFolder("OptionsTests_");
 
 			// The game without its window: what the options screen and the non-video settings use.
-			game = (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
-			MGame.Instance = game;
-			game.LocalFilesDirectory = folder;
-			game.Settings = new MelodySettings();
-			game.MouseIdleCounter = new IceCounter(120f);
+			game = TestGame.Create(folder);
 			game.MelodyReactor = new Reactor();
-			game.SceneDirector = new SceneDirector(GameScene.GameLoading);
-			game.SceneDirector.InterfaceBackgroundParticles = SceneItem.CreateBlank<ParticleEffect>("Particles");
-			SceneManager.InitializeGlobal(new GameServiceContainer(), true, "Content");
-			game.UISFXManager = new UISFXManager();
-			game.UISFXManager.LoadContent();
+			TestGame.LoadMenus(game);
 			game.SceneDirector.LoadScene(GameScene.Options, "Content/Scenes/Options.icescene").RegisterComponent(new OptionsMenuComponent());
 		}
 

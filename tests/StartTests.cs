@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using MelodyEscape;
 using Microsoft.Xna.Framework;
@@ -18,8 +17,7 @@ namespace MelodyEscape.Tests
 
 		public StartTests()
 		{
-			folder = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
+			folder = TestGame.CreateFolder("StartTests_");
 		}
 
 		public void Dispose()
@@ -30,28 +28,20 @@ namespace MelodyEscape.Tests
 			Directory.Delete(folder, true);
 		}
 
-		private static void Invoke(MGame game, string method, params object[] args)
-		{
-			typeof(MGame).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(game, args);
-		}
-
 		/// <summary>
-		/// An MGame with its window and graphics device (what Run creates before Initialize), settings
-		/// and the drag and drop handler; the constructor needs the entry assembly, null under xunit.
+		/// The shared test game with its window and graphics device (what Run creates before Initialize)
+		/// and the drag and drop handler.
 		/// </summary>
 		internal static MGame CreateWindowedGame(string localDir, CLIOptions options)
 		{
-			MGame game = (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
-			MGame.Instance = game;
-			game.LocalFilesDirectory = localDir;
-			game.Settings = new MelodySettings();
+			MGame game = TestGame.Create(localDir);
 			game.CLIOptions = options;
 			game.CurrentWindowMode = 1;
 			typeof(Microsoft.Xna.Framework.Game).GetProperty("Services").SetValue(game, new GameServiceContainer());
 			typeof(Microsoft.Xna.Framework.Game).GetProperty("Window").SetValue(game, Activator.CreateInstance(typeof(GameWindow), true));
 			game.graphics = new GraphicsDeviceManager(game);
 			game.graphics.ApplyChanges();
-			Invoke(game, "InitDragDropHandler");
+			TestGame.Invoke(game, "InitDragDropHandler");
 			return game;
 		}
 
@@ -88,12 +78,12 @@ namespace MelodyEscape.Tests
 			Assert.False(game.graphics.IsFullScreen);
 
 			// What Update calls on Alt+Enter.
-			Invoke(game, "ToggleFullScreen");
+			TestGame.Invoke(game, "ToggleFullScreen");
 			Assert.True(game.graphics.IsFullScreen);
 			Assert.Equal(0, game.CurrentWindowMode);
 			Assert.Contains("<WindowMode>0</WindowMode>", File.ReadAllText(settingsFile));
 
-			Invoke(game, "ToggleFullScreen");
+			TestGame.Invoke(game, "ToggleFullScreen");
 			Assert.False(game.graphics.IsFullScreen);
 			Assert.Equal(1, game.CurrentWindowMode);
 			Assert.Equal(new System.Drawing.Size(1280, 720), ((Form)Control.FromHandle(game.Window.Handle)).ClientSize);

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -80,8 +79,7 @@ namespace MelodyEscape.Tests
 		{
 			Directory.CreateDirectory(folder);
 			string path = Path.Combine(folder, fileName);
-			using (var bitmap = new System.Drawing.Bitmap(width, height))
-				bitmap.Save(path, ImageFormat.Png);
+			TestGame.WritePng(path, width, height);
 			return path;
 		}
 

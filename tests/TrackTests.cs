@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Threading;
 
 using Microsoft.Xna.Framework;
@@ -34,14 +33,10 @@ namespace MelodyEscape.Tests
 
         public TrackTests()
         {
-            folder = Path.Combine(Path.GetTempPath(), "TrackTests_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            folder = TestGame.CreateFolder("TrackTests_");
 
             // The game without its window: the members the track and its generator use
-            game = (MGame)FormatterServices.GetUninitializedObject(typeof(MGame));
-            MGame.Instance = game;
-            game.Settings = new MelodySettings();
-            game.LocalFilesDirectory = folder;
+            game = TestGame.Create(folder);
             game.MelodyReactor = new Reactor();
             game.MelodyReactor.Initialize(new BassAudioEngine(IntPtr.Zero));
             DifficultyRules.InitializeDefaultDifficulties();

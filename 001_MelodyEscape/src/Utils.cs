@@ -1,3 +1,4 @@
+using System;
 using MelodyEngine;
 using MelodyEngine.SceneItems;
 using MelodyEngine.SceneItems.ParticlesClasses;
@@ -6,7 +7,7 @@ using Microsoft.Xna.Framework;
 namespace MelodyEscape
 {
 	/// <summary>
-	/// Colour and particle helpers shared by the game's screens.
+	/// Colour, particle and Steam page helpers shared by the game's screens.
 	/// </summary>
 	public static class Utils
 	{
@@ -67,6 +68,22 @@ namespace MelodyEscape
 		public static bool IsSegmentIntersection(Vector2 a, Vector2 b)
 		{
 			return a.X <= b.Y && b.X <= a.Y;
+		}
+
+		/// <summary>
+		/// Opens a page through Steam's URL protocol; without a handler for that protocol the page
+		/// is not shown and the caller carries on.
+		/// </summary>
+		public static void OpenSteamPage(string url)
+		{
+			try
+			{
+				System.Diagnostics.Process.Start(url);
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				Console.WriteLine("Could not open {0}", url);
+			}
 		}
 	}
 }

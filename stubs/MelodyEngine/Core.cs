@@ -200,11 +200,6 @@ namespace MelodyEngine
 			return value < min ? min : (value > max ? max : value);
 		}
 
-		public static double Clamp(double value, double min, double max)
-		{
-			return value < min ? min : (value > max ? max : value);
-		}
-
 		public static float Lerp(float from, float to, float amount, bool clamp = false)
 		{
 			if (clamp)
@@ -243,11 +238,6 @@ namespace MelodyEngine
 			return IsPointInsideRectangle(point.X, point.Y, rectangle);
 		}
 
-		public static bool IsPointInsideRectangle(Vector2 point, Rectangle rectangle)
-		{
-			return IsPointInsideRectangle(point.X, point.Y, rectangle);
-		}
-
 		private static bool IsPointInsideRectangle(float x, float y, Rectangle rectangle)
 		{
 			return x >= rectangle.X && x < rectangle.X + rectangle.Width
@@ -268,7 +258,6 @@ namespace MelodyEngine
 	/// <summary>A 2D camera: Position is the centre of the view.</summary>
 	public class Camera
 	{
-		public string Name = "Camera";
 		public Vector2 Position;
 		public Vector2 Zoom = Vector2.One;
 		public float Rotation;
@@ -311,7 +300,6 @@ namespace MelodyEngine
 	public static class MDrawingPartition
 	{
 		public const int Left = 0;
-		public const int Right = 1;
 		public const int Center = 2;
 	}
 

@@ -25,11 +25,8 @@ namespace MelodyEngine.Drawing
 		public Rectangle? sourceRectangle;
 		public Vector2 pivot;
 		public Vector2 scaleRatio = Vector2.One;
-		public float rotation;
-		public Color tint = Color.White;
 		public bool hFlip;
 		public bool vFlip;
-		public int layer;
 	}
 
 	public class RenderTargetManager

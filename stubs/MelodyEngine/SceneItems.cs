@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using MelodyEngine.Drawing;
 using MelodyEngine.SceneItems.ParticlesClasses;
 
@@ -117,10 +116,6 @@ namespace MelodyEngine.SceneItems
 		/// <summary>The name of the bank item this bone moves.</summary>
 		public string SceneItem;
 
-		public CompositeBone()
-		{
-		}
-
 		public CompositeBone(string name)
 		{
 			Name = name;
@@ -139,12 +134,6 @@ namespace MelodyEngine.SceneItems
 		public Vector2 Position;
 		public Vector2 Scale = Vector2.One;
 		public float Rotation;
-		public byte Opacity = 255;
-		public bool Visible = true;
-
-		public CompositeBoneTransform()
-		{
-		}
 
 		public CompositeBoneTransform(string boneReference)
 		{
@@ -163,10 +152,6 @@ namespace MelodyEngine.SceneItems
 		/// <summary>Length of the keyframe in 60 Hz frames.</summary>
 		public float Duration = 30f;
 		public List<CompositeBoneTransform> BoneTransforms = new List<CompositeBoneTransform>();
-
-		public CompositeKeyFrame()
-		{
-		}
 
 		public CompositeKeyFrame(string name, float duration)
 		{
@@ -216,10 +201,6 @@ namespace MelodyEngine.SceneItems
 		public bool IsStopped = true;
 		public bool IsPaused;
 
-		public CompositeAnimation()
-		{
-		}
-
 		public CompositeAnimation(string name)
 		{
 			Name = name;
@@ -250,11 +231,6 @@ namespace MelodyEngine.SceneItems
 		{
 			IsStopped = false;
 			IsPaused = false;
-		}
-
-		public void Pause()
-		{
-			IsPaused = true;
 		}
 
 		/// <summary>Stops and rewinds to the start.</summary>
@@ -613,7 +589,6 @@ namespace MelodyEngine.SceneItems.ParticlesClasses
 	public class ParticleType
 	{
 		public string Name;
-		public Material Material;
 		public Color Tint = Color.White;
 		public ParticleAttribute Quantity = new ParticleAttribute();
 		public ParticleAttribute Life = new ParticleAttribute();
@@ -621,10 +596,6 @@ namespace MelodyEngine.SceneItems.ParticlesClasses
 		public ParticleAttribute Height = new ParticleAttribute();
 		public ParticleAttribute Velocity = new ParticleAttribute();
 		public ParticleAttribute Opacity = new ParticleAttribute();
-
-		public ParticleType()
-		{
-		}
 
 		public ParticleType(string name)
 		{

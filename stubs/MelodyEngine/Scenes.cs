@@ -194,7 +194,6 @@ namespace MelodyEngine
 	{
 		public string Name;
 		public Texture2D Texture;
-		public AssetScope Scope;
 		public bool IgnoreDrawRequest;
 		public Dictionary<string, MaterialAreaDefinition> Areas = new Dictionary<string, MaterialAreaDefinition>();
 
@@ -202,7 +201,6 @@ namespace MelodyEngine
 		{
 			Name = name;
 			Texture = texture;
-			Scope = scope;
 		}
 
 		/// <summary>

@@ -343,11 +343,6 @@ namespace MelodyReactor
 			stream.Position = dataStart;
 		}
 
-		private int BlockAlign
-		{
-			get { return bits / 8 * Channels; }
-		}
-
 		private void ReadWaveHeader()
 		{
 			BinaryReader reader = new BinaryReader(stream);
@@ -425,9 +420,8 @@ namespace MelodyReactor
 			BinaryReader reader = new BinaryReader(stream);
 			long frames = 0;
 			string compression = "NONE";
-			bool aifc = false;
 			stream.Position = 8;
-			aifc = Encoding.ASCII.GetString(reader.ReadBytes(4)) == "AIFC";
+			bool aifc = Encoding.ASCII.GetString(reader.ReadBytes(4)) == "AIFC";
 
 			while (stream.Position + 8 <= stream.Length)
 			{

@@ -220,10 +220,6 @@ namespace Steamworks
 					result.m_eResult = EResult.k_EResultOK;
 					result.m_hFile = new UGCHandle_t(id);
 					result.m_pchFileName = item["file"];
-					result.m_nFileSize = (int)new FileInfo(ItemPath(id, item["file"])).Length;
-					result.m_rgchTitle = item["title"];
-					result.m_rgchDescription = item["description"];
-					result.m_rgchTags = item["tags"];
 					result.m_rtimeCreated = uint.Parse(item["created"], CultureInfo.InvariantCulture);
 					result.m_rtimeUpdated = uint.Parse(item["updated"], CultureInfo.InvariantCulture);
 				}

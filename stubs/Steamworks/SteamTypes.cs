@@ -1,6 +1,5 @@
 // Stand-in for the Steam client API (Steamworks.NET shape): the handle types, enums and call result /
 // callback structs the game uses.
-using System;
 
 namespace Steamworks
 {
@@ -9,45 +8,35 @@ namespace Steamworks
 		public uint m_AppId;
 		public AppId_t(uint value) { m_AppId = value; }
 		public static explicit operator AppId_t(uint value) { return new AppId_t(value); }
-		public static explicit operator uint(AppId_t that) { return that.m_AppId; }
 	}
 
 	public struct PublishedFileId_t
 	{
 		public ulong m_PublishedFileId;
 		public PublishedFileId_t(ulong value) { m_PublishedFileId = value; }
-		public static explicit operator PublishedFileId_t(ulong value) { return new PublishedFileId_t(value); }
-		public static explicit operator ulong(PublishedFileId_t that) { return that.m_PublishedFileId; }
 	}
 
 	public struct UGCHandle_t
 	{
 		public ulong m_UGCHandle;
 		public UGCHandle_t(ulong value) { m_UGCHandle = value; }
-		public static explicit operator UGCHandle_t(ulong value) { return new UGCHandle_t(value); }
-		public static explicit operator ulong(UGCHandle_t that) { return that.m_UGCHandle; }
 	}
 
 	public struct SteamAPICall_t
 	{
 		public ulong m_SteamAPICall;
 		public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
-		public static explicit operator SteamAPICall_t(ulong value) { return new SteamAPICall_t(value); }
-		public static explicit operator ulong(SteamAPICall_t that) { return that.m_SteamAPICall; }
 	}
 
 	public struct PublishedFileUpdateHandle_t
 	{
 		public ulong m_PublishedFileUpdateHandle;
 		public PublishedFileUpdateHandle_t(ulong value) { m_PublishedFileUpdateHandle = value; }
-		public static explicit operator PublishedFileUpdateHandle_t(ulong value) { return new PublishedFileUpdateHandle_t(value); }
-		public static explicit operator ulong(PublishedFileUpdateHandle_t that) { return that.m_PublishedFileUpdateHandle; }
 	}
 
 	public enum EResult
 	{
 		k_EResultOK = 1,
-		k_EResultFail = 2,
 		k_EResultInvalidParam = 8,
 		k_EResultFileNotFound = 9,
 		k_EResultNotLoggedOn = 21,
@@ -56,14 +45,11 @@ namespace Steamworks
 	public enum EUGCReadAction
 	{
 		k_EUGCRead_ContinueReadingUntilFinished = 0,
-		k_EUGCRead_ContinueReading = 1,
 		k_EUGCRead_Close = 2,
 	}
 
 	public enum ERemoteStoragePublishedFileVisibility
 	{
-		k_ERemoteStoragePublishedFileVisibilityPublic = 0,
-		k_ERemoteStoragePublishedFileVisibilityFriendsOnly = 1,
 		k_ERemoteStoragePublishedFileVisibilityPrivate = 2,
 	}
 
@@ -87,9 +73,6 @@ namespace Steamworks
 	public struct UserAchievementStored_t
 	{
 		public ulong m_nGameID;
-		public string m_rgchAchievementName;
-		public uint m_nCurProgress;
-		public uint m_nMaxProgress;
 	}
 
 	public struct RemoteStorageFileShareResult_t
@@ -123,10 +106,6 @@ namespace Steamworks
 		public PublishedFileId_t m_nPublishedFileId;
 		public UGCHandle_t m_hFile;
 		public string m_pchFileName;
-		public int m_nFileSize;
-		public string m_rgchTitle;
-		public string m_rgchDescription;
-		public string m_rgchTags;
 		public uint m_rtimeCreated;
 		public uint m_rtimeUpdated;
 	}

@@ -1,7 +1,6 @@
 // Stand-in for the Steam client API (Steamworks.NET shape): the user's stats and achievements, kept by the
 // stand-in client in its folder (stats.txt: "name=value" lines, achievements.txt: one unlocked name a line).
 // Set* change the client's copy; StoreStats writes it.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -98,7 +97,7 @@ namespace Steamworks
 				if (achieved.Contains(pchName))
 					return false;
 			}
-			StandIn.Post(new UserAchievementStored_t { m_nGameID = GameID, m_rgchAchievementName = pchName, m_nCurProgress = nCurProgress, m_nMaxProgress = nMaxProgress });
+			StandIn.Post(new UserAchievementStored_t { m_nGameID = GameID });
 			return true;
 		}
 
@@ -111,7 +110,7 @@ namespace Steamworks
 				File.WriteAllLines(AchievementsFile, achieved);
 				StandIn.Post(new UserStatsStored_t { m_nGameID = GameID, m_eResult = EResult.k_EResultOK });
 				foreach (string name in unlockedSinceStore)
-					StandIn.Post(new UserAchievementStored_t { m_nGameID = GameID, m_rgchAchievementName = name });
+					StandIn.Post(new UserAchievementStored_t { m_nGameID = GameID });
 				unlockedSinceStore.Clear();
 			}
 			return true;

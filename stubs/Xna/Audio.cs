@@ -1,6 +1,6 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.Audio (SoundEffect, SoundEffectInstance, SoundState) and the
-// Microsoft.Xna.Framework.Media namespace (see README). Nothing is output: an instance keeps its volume, pitch,
-// pan and loop flag, and is Playing from Play until Stop, or until its duration has passed when not looped.
+// Microsoft.Xna.Framework.Media namespace (see README). Nothing is output: an instance keeps its volume, pan
+// and loop flag, and is Playing from Play until Stop, or until its duration has passed when not looped.
 using System;
 using System.Diagnostics;
 
@@ -27,7 +27,6 @@ namespace Microsoft.Xna.Framework.Audio
 		{
 			SoundEffectInstance instance = CreateInstance();
 			instance.Volume = volume;
-			instance.Pitch = pitch;
 			instance.Pan = pan;
 			instance.Play();
 			return true;
@@ -47,7 +46,6 @@ namespace Microsoft.Xna.Framework.Audio
 		}
 
 		public float Volume { get; set; }
-		public float Pitch { get; set; }
 		public float Pan { get; set; }
 		public bool IsLooped { get; set; }
 

@@ -91,7 +91,6 @@ namespace Microsoft.Xna.Framework
 		public static Color Yellow { get { return new Color(255, 255, 0); } }
 		public static Color Green { get { return new Color(0, 128, 0); } }
 		public static Color Blue { get { return new Color(0, 0, 255); } }
-		public static Color Magenta { get { return new Color(255, 0, 255); } }
 		public static Color CornflowerBlue { get { return new Color(100, 149, 237); } }
 	}
 }

@@ -19,7 +19,7 @@ namespace Microsoft.Xna.Framework
 	}
 
 	[Serializable]
-	public class CurveKey : IComparable<CurveKey>
+	public class CurveKey
 	{
 		private readonly float position;
 
@@ -33,8 +33,6 @@ namespace Microsoft.Xna.Framework
 			this.position = position;
 			Value = value;
 		}
-
-		public int CompareTo(CurveKey other) { return position.CompareTo(other.position); }
 	}
 
 	/// <summary>Keys kept in position order; a key at a position already held goes after it.</summary>
@@ -82,11 +80,6 @@ namespace Microsoft.Xna.Framework
 		{
 			for (int i = 0; i < keys.Count; i++)
 				ComputeTangent(i, tangentType, tangentType);
-		}
-
-		public void ComputeTangent(int keyIndex, CurveTangent tangentType)
-		{
-			ComputeTangent(keyIndex, tangentType, tangentType);
 		}
 
 		/// <summary>

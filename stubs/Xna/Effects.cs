@@ -57,13 +57,6 @@ namespace Microsoft.Xna.Framework.Graphics
 		public Vector3 Position;
 		public Color Color;
 		public Vector2 TextureCoordinate;
-
-		public VertexPositionColorTexture(Vector3 position, Color color, Vector2 textureCoordinate)
-		{
-			Position = position;
-			Color = color;
-			TextureCoordinate = textureCoordinate;
-		}
 	}
 
 	public struct VertexPositionColor

@@ -1,4 +1,4 @@
-// Stand-in for XNA 4.0's Microsoft.Xna.Framework.Graphics device side (see README): GraphicsAdapter, DisplayMode,
+// Stand-in for XNA 4.0's Microsoft.Xna.Framework.Graphics device side (see README): GraphicsAdapter,
 // GraphicsDevice, PresentationParameters, Viewport, the render states, IGraphicsDeviceService and the enums.
 // Nothing is drawn: the device keeps its settings and states, draw calls do nothing.
 using System;
@@ -15,18 +15,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
 	public enum TextureAddressMode { Wrap, Clamp }
 	public enum TextureFilter { Linear, Point }
-
-	public class DisplayMode
-	{
-		internal DisplayMode(int width, int height)
-		{
-			Width = width;
-			Height = height;
-		}
-
-		public int Width { get; private set; }
-		public int Height { get; private set; }
-	}
 
 	/// <summary>One adapter: the primary screen, named as a stand-in (no vendor name).</summary>
 	public sealed class GraphicsAdapter
@@ -52,15 +40,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public string Description { get { return "Stand-in display adapter (nothing is drawn)"; } }
 		public string DeviceName { get { return System.Windows.Forms.Screen.PrimaryScreen.DeviceName; } }
-
-		public DisplayMode CurrentDisplayMode
-		{
-			get
-			{
-				System.Drawing.Rectangle bounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-				return new DisplayMode(bounds.Width, bounds.Height);
-			}
-		}
 	}
 
 	public class PresentationParameters

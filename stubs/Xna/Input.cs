@@ -188,7 +188,6 @@ namespace Microsoft.Xna.Framework.Input
 	/// <summary>The state of a pad that is not connected: nothing pressed, sticks centred.</summary>
 	public struct GamePadState
 	{
-		public bool IsConnected { get { return false; } }
 		public GamePadThumbSticks ThumbSticks { get { return new GamePadThumbSticks(); } }
 		public bool IsButtonDown(Buttons button) { return false; }
 		public bool IsButtonUp(Buttons button) { return true; }

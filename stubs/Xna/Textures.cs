@@ -145,12 +145,9 @@ namespace Microsoft.Xna.Framework.Graphics
 		public void Begin(SpriteSortMode sortMode, BlendState blendState, SamplerState samplerState, DepthStencilState depthStencilState, RasterizerState rasterizerState, Effect effect, Matrix transformMatrix) { }
 		public void End() { }
 
-		public void Draw(Texture2D texture, Vector2 position, Color color) { }
 		public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color) { }
 		public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth) { }
 		public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) { }
-		public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) { }
 		public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color) { }
-		public void Draw(Texture2D texture, Rectangle destinationRectangle, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, SpriteEffects effects, float layerDepth) { }
 	}
 }

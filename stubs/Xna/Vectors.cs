@@ -28,7 +28,6 @@ namespace Microsoft.Xna.Framework
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-		public static Vector2 operator -(Vector2 v) { return new Vector2(-v.X, -v.Y); }
 		public static Vector2 operator *(Vector2 a, Vector2 b) { return new Vector2(a.X * b.X, a.Y * b.Y); }
 		public static Vector2 operator *(Vector2 v, float s) { return new Vector2(v.X * s, v.Y * s); }
 		public static Vector2 operator *(float s, Vector2 v) { return new Vector2(v.X * s, v.Y * s); }
@@ -50,7 +49,6 @@ namespace Microsoft.Xna.Framework
 		public float Y;
 		public float Z;
 
-		public static readonly Vector3 Zero = new Vector3(0f);
 		public static readonly Vector3 One = new Vector3(1f);
 		public static readonly Vector3 Backward = new Vector3(0f, 0f, 1f);
 
@@ -71,11 +69,6 @@ namespace Microsoft.Xna.Framework
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-		public static Vector3 operator -(Vector3 v) { return new Vector3(-v.X, -v.Y, -v.Z); }
-		public static Vector3 operator *(Vector3 a, Vector3 b) { return new Vector3(a.X * b.X, a.Y * b.Y, a.Z * b.Z); }
-		public static Vector3 operator *(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
-		public static Vector3 operator *(float s, Vector3 v) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
-		public static Vector3 operator /(Vector3 v, float s) { return new Vector3(v.X / s, v.Y / s, v.Z / s); }
 		public static bool operator ==(Vector3 a, Vector3 b) { return a.X == b.X && a.Y == b.Y && a.Z == b.Z; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 

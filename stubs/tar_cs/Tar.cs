@@ -23,7 +23,6 @@ namespace tar_cs
 	{
 		public string FileName;
 		public EntryType EntryType;
-		public long SizeInBytes;
 	}
 
 	/// <summary>Writes entries to a tar stream; disposing writes the end of the archive and leaves the stream open.</summary>
@@ -70,7 +69,7 @@ namespace tar_cs
 			if (entry == null)
 				return false;
 			byte flag = entry.TarHeader.TypeFlag;
-			FileInfo = new TarHeader { FileName = entry.Name, EntryType = (EntryType)(flag == 0 ? (byte)'0' : flag), SizeInBytes = entry.Size };
+			FileInfo = new TarHeader { FileName = entry.Name, EntryType = (EntryType)(flag == 0 ? (byte)'0' : flag) };
 			return true;
 		}
 

@@ -522,16 +522,8 @@ namespace MelodyEscape.SceneComponents
                 ulong publishedID = pCallback.m_nPublishedFileId.m_PublishedFileId;
 
                 // Opens the new item's page through Steam's URL protocol, so the user can see the
-                // item, which is published as private. Without a handler for that protocol the page
-                // is not shown, and the upload still completes.
-                try
-                {
-                    Process.Start("steam://url/CommunityFilePage/" + publishedID);
-                }
-                catch (System.ComponentModel.Win32Exception)
-                {
-                    Console.WriteLine("Could not open the Workshop item page");
-                }
+                // item, which is published as private.
+                Utils.OpenSteamPage("steam://url/CommunityFilePage/" + publishedID);
 
                 OnUploadSuccess(publishedID);
                 ModUploadInfoItem.StatesProgress[3] = 1;
@@ -564,14 +556,7 @@ namespace MelodyEscape.SceneComponents
             {
                 ulong publishedID = pCallback.m_nPublishedFileId.m_PublishedFileId;
 
-                try
-                {
-                    Process.Start("steam://url/CommunityFilePage/" + publishedID);
-                }
-                catch (System.ComponentModel.Win32Exception)
-                {
-                    Console.WriteLine("Could not open the Workshop item page");
-                }
+                Utils.OpenSteamPage("steam://url/CommunityFilePage/" + publishedID);
 
                 OnUploadSuccess(publishedID);
                 ModUploadInfoItem.StatesProgress[3] = 1;

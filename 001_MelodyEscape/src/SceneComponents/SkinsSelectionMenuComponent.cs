@@ -271,15 +271,7 @@ namespace MelodyEscape.SceneComponents
             }
             else if (itemTag == GO_TO_WORKSHOP_TAG)
             {
-                // Without a handler for Steam's URL protocol the page is not shown.
-                try
-                {
-                    System.Diagnostics.Process.Start("steam://url/SteamWorkshopPage/" + MGame.Instance.AppID_t.m_AppId);
-                }
-                catch (System.ComponentModel.Win32Exception)
-                {
-                    Console.WriteLine("Could not open the Steam Workshop page");
-                }
+                Utils.OpenSteamPage("steam://url/SteamWorkshopPage/" + MGame.Instance.AppID_t.m_AppId);
                 MGame.Instance.UISFXManager.PlaySound(UISFX.SelectDelicate);
                 MGame.Instance.SceneDirector.ShowScene(GameScene.MainMenu, true);
                 // Asks the game to rescan workshop content, since the player may subscribe to new

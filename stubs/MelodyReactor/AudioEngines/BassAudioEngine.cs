@@ -20,8 +20,6 @@ namespace MelodyReactor.AudioEngines
 		private bool ended;
 		private double startPosition;
 		private double speed = 1;
-		private float volume = 1;
-		private float streamVolume = 1;
 		private volatile int decodeGeneration;
 		private float[] spectrumRe = new float[SPECTRUM_SIZE];
 		private float[] spectrumIm = new float[SPECTRUM_SIZE];
@@ -50,7 +48,6 @@ namespace MelodyReactor.AudioEngines
 
 			stream = data;
 			this.loop = loop;
-			streamVolume = volume;
 			startPosition = 0;
 			ended = false;
 			stream.MusicInfo.State = SongState.Stopped;
@@ -171,7 +168,6 @@ namespace MelodyReactor.AudioEngines
 
 		public override void SetVolume(float volume)
 		{
-			this.volume = volume;
 		}
 
 		public override void Update(double elapsedSeconds)
