@@ -4,6 +4,7 @@ using MelodyEscape;
 using MelodyEscape.Drawing.GUI;
 using MelodyEscape.Gameplay;
 using MelodyEscape.SceneComponents;
+using MelodyEngine.Input;
 using Xunit;
 
 using Reactor = MelodyReactor.Reactor;
@@ -33,6 +34,7 @@ namespace MelodyEscape.Tests
 		{
 			MGame.Instance = null;
 			Track.ZoomLevel = 1f;
+			InputCore.CurrentDefaultGamePadIndex = 0;
 			Directory.Delete(folder, true);
 		}
 
@@ -54,20 +56,25 @@ namespace MelodyEscape.Tests
 		{
 			string settingsFile = Path.Combine(folder, "settings.xml");
 
-			// From the main menu: zoom out, accept.
+			// From the main menu: zoom out, the second game pad, accept.
 			OptionsMenuComponent options = OpenOptionsFrom(GameState.MainMenu);
 			Choose(options.MainMenu, "Zoom Mode", (int)ZoomModes.ZoomOut);
+			Choose(options.MainMenu, "Game Pad", 1);
 			options.MainMenu.ConfirmItemChoice(options.MainMenu.Items.FindIndex(i => i.Name == "ACCEPT CHANGES"));
 
 			Assert.Equal((int)ZoomModes.ZoomOut, game.Settings.ZoomMode);
 			Assert.Equal(0.75f, Track.ZoomLevel);
 			Assert.Contains("<ZoomMode>2</ZoomMode>", File.ReadAllText(settingsFile));
+			Assert.Equal(1, game.Settings.GamePadID);
+			Assert.Equal(1, InputCore.CurrentDefaultGamePadIndex);
+			Assert.Contains("<GamePadID>1</GamePadID>", File.ReadAllText(settingsFile));
 			Assert.Equal(GameScene.MainMenu, game.SceneDirector.NextScene);
 
 			// From the pause menu: the lists show the saved value; a change then back leaves it all.
 			string saved = File.ReadAllText(settingsFile);
 			options = OpenOptionsFrom(GameState.TrackPause);
 			Assert.Equal((int)ZoomModes.ZoomOut, ((GUIArrowList)options.MainMenu.Items.Find(i => i.Name == "Zoom Mode")).SelectedItemID);
+			Assert.Equal(1, ((GUIArrowList)options.MainMenu.Items.Find(i => i.Name == "Game Pad")).SelectedItemID);
 			Choose(options.MainMenu, "Zoom Mode", (int)ZoomModes.ExtremeZoomIn);
 			Choose(options.MainMenu, "Music Volume", 3);
 			options.MainMenu.BackRequest(options.MainMenu, EventArgs.Empty);

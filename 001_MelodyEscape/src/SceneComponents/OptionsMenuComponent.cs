@@ -207,6 +207,7 @@ namespace MelodyEscape.SceneComponents
 			pendingSettings.CopyGeneralValuesTo(settings);
 			pendingSettings.CopyPerformancesValuesTo(settings);
 			pendingSettings.CopyControlsValuesTo(settings);
+			pendingSettings.CopyGamepadValuesTo(settings);
 			pendingSettings.CopyVideoValuesTo(settings);
 			pendingSettings.CopyAudioValuesTo(settings);
 
