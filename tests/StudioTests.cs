@@ -27,6 +27,10 @@ namespace MelodyEscape.Tests
 		{
 			InstallFolder = Path.Combine(Path.GetTempPath(), "StudioTests_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(InstallFolder, "Mods"));
+			// The game's content beside it: Melody's default sprite areas.
+			Directory.CreateDirectory(Path.Combine(InstallFolder, "Content", "Characters"));
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "Characters", "melody_sprites.xml"),
+				Path.Combine(InstallFolder, "Content", "Characters", "melody_sprites.xml"));
 
 			// The studio runs without the game.
 			MGame.Instance = null;
@@ -167,7 +171,8 @@ namespace MelodyEscape.Tests
 
 			string folder = ModFolder("Saved");
 			Assert.True(File.Exists(Path.Combine(folder, "character_skin.png")));
-			Assert.True(File.Exists(Path.Combine(folder, "skin_sprites_areas.xml")));
+			// A new project's skin has Melody's default areas.
+			Assert.Contains("Key=\"pelvis_A\"", File.ReadAllText(Path.Combine(folder, "skin_sprites_areas.xml")));
 			Assert.Equal(4, HairStyleData.Load(Path.Combine(folder, "hairstyle.xml")).FrontHairStyle.HairLocks.Count);
 			string[] colorLines = File.ReadAllLines(Path.Combine(folder, "colors.txt"), Encoding.Unicode);
 			Assert.Equal(20, colorLines.Length);
@@ -259,9 +264,12 @@ namespace MelodyEscape.Tests
 			Field<TrackBar>("trackBarColorBlue").Value = 30;
 			Call("trackBarColor_Scroll", null, EventArgs.Empty);
 
-			// Picker on ObstacleColorDown: x 120 of 240 is hue 0.5, the top row full saturation.
+			// Picker on ObstacleColorDown: a click at the middle of the top row is hue 0.5, full saturation,
+			// whatever size the form's scaling gave the picker.
 			list.SelectedIndex = 1;
-			studio.OnColorControlPicked(120, 0);
+			Control picker = Field<Control>("colorPickerRect");
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(picker, new object[] { new MouseEventArgs(MouseButtons.Left, 1, picker.Width / 2, 0, 0) });
 			Color picked = studio.HSL2RGB(0.5, 1.0, studio.ControlLum);
 
 			// Lightness slider on ObstacleColorLeft: full lightness is white.
@@ -361,6 +369,12 @@ namespace MelodyEscape.Tests
 
 			Assert.Equal(before + new Vector2(10, -2), hairLock.AnchorPosition);
 			Assert.Equal(hairLock.AnchorPosition, studio.HairRenderer.HaircutFront.HairLocks[0].AnchorPos);
+
+			// The Right arrow key is the view's own, not the form's next-control or tab key: it moves the anchor.
+			Message keyDown = Message.Create(view.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)Keys.Right, IntPtr.Zero);
+			Assert.Equal(PreProcessControlState.MessageNeeded, view.PreProcessControlMessage(ref keyDown));
+			typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { keyDown });
+			Assert.Equal(before + new Vector2(11, -2), hairLock.AnchorPosition);
 		}
 
 		[Fact]

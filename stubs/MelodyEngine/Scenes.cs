@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -237,10 +238,19 @@ namespace MelodyEngine
 			return float.Parse(attribute.Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>A material that is not in the content: a blank placeholder texture.</summary>
+		/// <summary>
+		/// A material that is not in the content: a blank placeholder texture. The areas that the
+		/// absent scene would give it are read from "Characters/&lt;name in snake case&gt;.xml" under
+		/// the content directory when that file ships (MelodySprites: Characters/melody_sprites.xml).
+		/// </summary>
 		public static Material CreateBlank(string name)
 		{
-			return new Material(name, DrawingManager.CreateBlankTexture(), AssetScope.Local);
+			Material material = new Material(name, DrawingManager.CreateBlankTexture(), AssetScope.Local);
+			string areasPath = Path.Combine(SceneManager.GlobalDataHolder.ContentDirectory.Replace('\\', '/'), "Characters",
+				Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", "_").ToLowerInvariant() + ".xml");
+			if (File.Exists(areasPath))
+				material.LoadAreasDefinition(areasPath);
+			return material;
 		}
 	}
 

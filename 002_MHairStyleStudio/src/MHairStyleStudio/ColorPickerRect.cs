@@ -64,7 +64,8 @@ namespace MHairStyleStudio
             saturation = 1.0 - (double) y/Height;
             Invalidate();
 
-            MelodyModStudio.Instance.OnColorControlPicked(x, y);
+            // The caller maps a 240 by 240 square; the control may have been scaled with the form's font.
+            MelodyModStudio.Instance.OnColorControlPicked(x*240/Width, y*240/Height);
         }
 
         protected override void OnResize(EventArgs e)

@@ -89,6 +89,23 @@ namespace MHairStyleStudio.GraphicsDeviceControls
             Draw();
         }
 
+        /// <summary>
+        /// The views move their selection with the arrow keys, which a control does not get by
+        /// default.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            switch (keyData & Keys.KeyCode)
+            {
+                case Keys.Up:
+                case Keys.Down:
+                case Keys.Left:
+                case Keys.Right:
+                    return true;
+            }
+            return base.IsInputKey(keyData);
+        }
+
         protected abstract void Initialize();
 
         protected abstract void Draw();
