@@ -28,16 +28,16 @@ namespace MelodyReactor
 				fftSize *= 2;
 			}
 
-			// The newer half of the window is flat, so a sound counts in the frame where it starts
+			// Hann window: no hard edge, so a steady tone's spectrum stays the same from frame to frame
 			float[] window = new float[fftSize];
 
 			for (int j = 0; j < fftSize; j++)
 			{
-				window[j] = j < fftSize / 2 ? (float)Math.Pow(Math.Sin(Math.PI * j / fftSize), 2) : 1f;
+				window[j] = (float)Math.Pow(Math.Sin(Math.PI * j / fftSize), 2);
 			}
 
 			float binHz = (float)rate / fftSize;
-			float magScale = 1000f / (0.375f * fftSize);
+			float magScale = 1000f / (0.25f * fftSize);
 			float[] re = new float[fftSize];
 			float[] im = new float[fftSize];
 			float[] logMag = new float[fftSize / 2];
@@ -181,8 +181,9 @@ namespace MelodyReactor
 		}
 
 		/// <summary>
-		/// Onset strengths 0..1: the flux at its local peaks that rise above the surrounding average, scaled so the
-		/// song's typical strong onset (95th percentile) is 0.8; 0 elsewhere.
+		/// Onset strengths 0..1: the flux at its local peaks that rise above the surrounding average and above 0.01 (the
+		/// whole-spectrum wobble of a steady tone stays below), scaled so the song's typical strong onset (95th percentile)
+		/// is 0.8; 0 elsewhere.
 		/// </summary>
 		private static float[] PeakDeltas(float[] flux, double fps)
 		{
@@ -193,7 +194,7 @@ namespace MelodyReactor
 
 			for (int i = 0; i < n; i++)
 			{
-				if (flux[i] <= 1e-5f || flux[i] <= average[i] * 1.3f)
+				if (flux[i] <= 0.01f || flux[i] <= average[i] * 1.3f)
 				{
 					continue;
 				}
