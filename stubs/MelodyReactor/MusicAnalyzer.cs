@@ -88,7 +88,10 @@ namespace MelodyReactor
 					float mag = (float)Math.Sqrt(re[k] * re[k] + im[k] * im[k]);
 					float hz = k * binHz;
 					logMag[k] = (float)Math.Log(1 + mag * magScale);
-					float rise = Math.Max(0, logMag[k] - prevLogMag[k]);
+					// Against the highest of the bin and its neighbours in the previous frame: the leakage of a steady
+					// tone's neighbouring partials, beating against each other, does not count as a rise.
+					float previous = Math.Max(prevLogMag[k - 1], Math.Max(prevLogMag[k], prevLogMag[Math.Min(k + 1, fftSize / 2 - 1)]));
+					float rise = Math.Max(0, logMag[k] - previous);
 					totalPower += mag * mag;
 
 					if (hz >= 30 && hz <= 16000) { fluxAll[i] += rise; cAll++; }
