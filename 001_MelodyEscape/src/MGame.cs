@@ -1050,6 +1050,15 @@ namespace MelodyEscape
 
                     case GameState.LoadingTrack:
 
+                        // Stop/reset any pending task
+                        if (analysisThread != null && analysisThread.IsAlive)
+                        {
+                            // Join blocks the calling thread until the previous load or analysis
+                            // finishes, so it neither sets trackAnalysisCompleted after the reset
+                            // below nor reads the audio that is unloaded below.
+                            analysisThread.Join();
+                        }
+
                         // When loading is disabled, the track content is loaded here on first use,
                         // because the LoadingGame state was skipped.
                         if (qqqDisableLoading && TrackScene == null)
@@ -1082,14 +1091,6 @@ namespace MelodyEscape
                         }
 
                         MelodyReactor.AudioEngine.SetMusicFile(MusicFilename);
-
-                        // Stop/reset any pending task
-                        if (analysisThread != null && analysisThread.IsAlive)
-                        {
-                            // Join blocks the calling thread until the previous load or analysis
-                            // finishes.
-                            analysisThread.Join();
-                        }
 
                         // Set difficulty rules
                         CurrentDifficultyRules = DifficultyRules.DefaultDifficulties[(int)CurrentDifficulty];
@@ -1428,14 +1429,12 @@ namespace MelodyEscape
         void AsyncInitAnalyzeAndLoadTrack()
         {
             bool initOkay = MelodyReactor.AudioEngine.InitMusicFile(true);
-            if (initOkay)
+            // If init or analysis fails, NewTrack stays null and Update shows the engine's last
+            // error.
+            if (initOkay && MelodyReactor.AudioEngine.AnalyzeMusicFile())
             {
-                MelodyReactor.AudioEngine.AnalyzeMusicFile();
-
                 // CBR is used if the tempo stability analysis is at least Medium, otherwise dynamic sync track generation must be used
                 SyncMethod sync = (SyncMethod)(MelodyReactor.AudioEngine.MusicData.BPMStability >= BPMStability.Medium ? SyncMethod.Tempo : SyncMethod.EnergyPeaks);
-                // This branch does not check the result of AnalyzeMusicFile before reading
-                // BPMStability.
                 NewTrack = LoadTrack(sync);
             }
 

@@ -43,7 +43,7 @@ namespace MelodyEscape.Drawing
             Vector2 conversionFactor = targetSize / TextureSize;
 
             Sprite.Scale = scale * conversionFactor;
-            FinalTextureSize = TargetSize * conversionFactor;
+            FinalTextureSize = TextureSize * Sprite.Scale;
 
             // Layers that scroll vertically get about 740 screen pixels of height; the others are
             // clipped by sourceClipFactor. The width covers about 1300 screen pixels.

@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
+using MelodyEngine;
 using MelodyEngine.SceneItems;
 using MelodyReactor;
 using MelodyEscape.Gameplay;
@@ -106,9 +107,9 @@ namespace MelodyEscape.Drawing
             }
         }
 
-        public override void Update(Track track, Camera camera, Color color)
+        public override void Update(float elapsed, Track track, Camera camera, Color color)
         {
-            base.Update(track, camera, color);
+            base.Update(elapsed, track, camera, color);
             if (MGame.Instance.Settings.EnableBackgroundVisualization && BackgroundLightsEffectsBottom[0].Visible == true)
             {
                 MusicData data = MGame.Instance.MelodyReactor.AudioEngine.MusicData;

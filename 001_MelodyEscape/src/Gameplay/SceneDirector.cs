@@ -124,9 +124,9 @@ namespace MelodyEscape.Gameplay
 
         public void UnloadScene(GameScene scene)
         {
-            // The slot is not cleared, so a later LoadScene for this screen returns the unloaded
-            // instance.
+            // The slot is cleared, so a later LoadScene for this screen loads it again.
             SceneManager.UnLoadScene(Scenes[(int)scene]);
+            Scenes[(int)scene] = null;
         }
 
         public void ShowScene(GameScene scene, bool forceImmediateSwitch = false)

@@ -160,9 +160,9 @@ namespace MelodyHairStyle
             GraphicsDevice.RasterizerState = rasterizerState;
             GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
-            //Draw the hair
+            //Draw the hair: the back locks first, so the front locks cover them
+            HaircutBack.DrawVolume(basicEffect);
             HaircutFront.DrawVolume(basicEffect);
-            HaircutBack.DrawVolume(basicEffect);            
         }
 
         /// <summary>

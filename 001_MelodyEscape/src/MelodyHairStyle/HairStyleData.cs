@@ -45,28 +45,29 @@ namespace MelodyHairStyle
 		static private HairStyleData DeserializeXML(string filePath)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(HairStyleData));
-			// If the file is missing or the XML is invalid, the exception passes to the caller and
-			// the reader is not closed.
-			TextReader sr = new StreamReader(filePath);
-			HairStyleData ret = (HairStyleData)serializer.Deserialize(sr);
-			sr.Close();
-			return ret;
+			// If the file is missing or the XML is invalid, the exception passes to the caller; the
+			// reader is closed either way.
+			using (TextReader sr = new StreamReader(filePath))
+			{
+				return (HairStyleData)serializer.Deserialize(sr);
+			}
 		}
 
 		private void SerializeXML(string filePath)
 		{
 			string dirName = Path.GetDirectoryName(filePath);
 			// Creates any missing folders first, because StreamWriter fails when the directory
-			// does not exist.
-			bool dirExists = Directory.Exists(dirName);
+			// does not exist. A bare file name has no folder to create.
+			bool dirExists = dirName == "" || Directory.Exists(dirName);
 			if (!dirExists)
 				Directory.CreateDirectory(dirName);
 
 			XmlSerializer serializer = new XmlSerializer(typeof(HairStyleData));
 			// StreamWriter overwrites an existing file at this path.
-			TextWriter sw = new StreamWriter(filePath);
-			serializer.Serialize(sw, this);
-			sw.Close();
+			using (TextWriter sw = new StreamWriter(filePath))
+			{
+				serializer.Serialize(sw, this);
+			}
 		}
 	}
 }

@@ -102,9 +102,8 @@ namespace MelodyEscape.SceneComponents
             int id = (int)(item.Tag);
 
             
-            // Any tag other than 2 stores the "ignore" setting and saves it. Which menu entry
-            // carries which tag is decided by GUIMenu.
-            if (id != 2)
+            // Any tag other than the CONTINUE entry's stores the "ignore" setting and saves it.
+            if (id != MBP.Center)
             {
                 MGame.Instance.Settings.IgnoreDualGPUWarning = true;
                 MGame.Instance.Settings.Save();

@@ -73,11 +73,12 @@ namespace MelodyEscape.Drawing.GUI
         }
 
         /// <summary>
-        /// Unlike the music info panel, the title's opacity is never set here.
+        /// The title, the box and the text rows fade together.
         /// </summary>
         public override void Update(float elapsed)
         {
             MenuTitleTextItem.Visible = Visible;
+            MenuTitleTextItem.Opacity = Opacity;
 
             FileNameTextItem.CompositeEntity.Visible = Visible;
             ErrorTitleTextItem.CompositeEntity.Visible = Visible;
