@@ -110,6 +110,7 @@ namespace MelodyEscape
 			if(SteamAPI.RestartAppIfNecessary((AppId_t)SteamAppId))
 			{
 				Console.WriteLine("*** Steam requires App restart");
+				LogStreamWriter.Close();
 				return;
 			}
 
@@ -118,6 +119,7 @@ namespace MelodyEscape
 			if(!SteamInitSuccess)
 			{
 				ShowMessageBox("SteamWorks could not be initialized and is required for the game to run.\nIs your Steam client launched and updated to the latest version? (If Steam is running please reboot your computer)", "SteamWorks Init Error");
+				LogStreamWriter.Close();
 				return;
 			}
 

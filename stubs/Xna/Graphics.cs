@@ -76,6 +76,9 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 		public GraphicsDevice GraphicsDevice { get; protected set; }
 		public string Name { get; set; }
+
+		/// <summary>Nothing is held on a device here: the resource is left to the garbage collector.</summary>
+		public void Dispose() { }
 	}
 
 	public class BlendState : GraphicsResource

@@ -96,13 +96,16 @@ namespace MelodyEscape.Drawing
                 // File.Exists returns false for a null path, which covers a missing texture.
                 if (File.Exists(texturePath))
                 {
-                    FileStream fileStream = File.OpenRead(texturePath);
-                    Texture2D texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, fileStream);
-                    fileStream.Close();
+                    Texture2D texture;
+                    using (FileStream fileStream = File.OpenRead(texturePath))
+                    {
+                        texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, fileStream);
+                    }
 
                     if (texture.Width > 2048 || texture.Height > 2048)
                     {
                         Console.WriteLine("Texture size of Custom Hair Style \"{0}\" is above 2048x2048", name);
+                        texture.Dispose();
 
                         return null;
                     }

@@ -58,15 +58,18 @@ namespace MelodyEscape.Drawing
 
             try
             {
-                FileStream fileStream = File.OpenRead(filePath);
-                Texture2D newSpriteSheet = Texture2D.FromStream(DrawingManager.GraphicsDevice, fileStream);
+                Texture2D newSpriteSheet;
 
-                // The stream is not closed if decoding throws; the exception is caught below.
-                fileStream.Close();
+                // The stream is closed even if decoding throws; the exception is caught below.
+                using (FileStream fileStream = File.OpenRead(filePath))
+                {
+                    newSpriteSheet = Texture2D.FromStream(DrawingManager.GraphicsDevice, fileStream);
+                }
 
                 if (newSpriteSheet.Width > 2048 || newSpriteSheet.Height > 2048)
                 {
                     Console.WriteLine("Texture size of Custom Skin \"{0}\" is above 2048x2048", name);
+                    newSpriteSheet.Dispose();
 
                     // We want to avoid textures that are too large...
                     return null;

@@ -364,9 +364,9 @@ namespace MelodyEscape.Drawing
 
 		/// <summary>
 		/// Eases toward the target by a tenth of the gap per 60 Hz frame, scaled by elapsed time
-		/// when the step is variable. Example: gap 37 gives ceil(3.7) = 4. Ceiling keeps a gap of 1
-		/// or more moving, and the clamp stops overshoot on long frames. Negative gaps round toward
-		/// zero and never overshoot.
+		/// when the step is variable. Example: gap 37 gives ceil(3.7) = 4. Rounding away from zero
+		/// keeps a gap of 1 or more (or -1 or less) moving, and the clamp stops overshoot on long
+		/// frames.
 		/// </summary>
 		private int GetSmoothPercentageChange(float elapsed, int currentValue, int targetValue)
 		{
@@ -377,8 +377,8 @@ namespace MelodyEscape.Drawing
 			}
 
 			int rest = targetValue - currentValue;
-			int smoothValue = (int)Math.Ceiling(((((double)rest) / 10)) * multiplier);
-			if (smoothValue > rest)
+			int smoothValue = Math.Sign(rest) * (int)Math.Ceiling(((((double)Math.Abs(rest)) / 10)) * multiplier);
+			if (Math.Abs(smoothValue) > Math.Abs(rest))
 			{
 				smoothValue = rest;
 			}

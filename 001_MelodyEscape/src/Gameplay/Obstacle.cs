@@ -1130,7 +1130,7 @@ namespace MelodyEscape.Gameplay
                         tail.SourceRectangle = new Rectangle(tail.SourceRectangle.Value.X,
                             tail.SourceRectangle.Value.Y, 0, tail.SourceRectangle.Value.Height);
                         tailFill.SourceRectangle = new Rectangle(tailFill.SourceRectangle.Value.X,
-                            tail.SourceRectangle.Value.Y, 0, tailFill.SourceRectangle.Value.Height);
+                            tailFill.SourceRectangle.Value.Y, 0, tailFill.SourceRectangle.Value.Height);
                     }
                     break;
                 case MelodyReactor.IntensityLevel.Normal:
@@ -1570,12 +1570,12 @@ namespace MelodyEscape.Gameplay
 
             //Draw action label
             int secondSampleID = StartSampleID - ActionZoneSampleSize;
-            // The lead side is clamped at 0; the overflow end is not clamped.
+            // The lead side is clamped at 0 and the overflow end at the last track piece.
             if (secondSampleID < 0)
                 secondSampleID = 0;
 
             var start2 = Track.TrackPieces[secondSampleID];
-            var end2 = Track.TrackPieces[StartSampleID + ActionZoneSampleOverFlow];
+            var end2 = Track.TrackPieces[Math.Min(StartSampleID + ActionZoneSampleOverFlow, Track.TrackPieces.Count - 1)];
 
             var pos2 = start2.TopLeft;//sample will either be in intensity or octave mode
             DrawingManager.DrawFilledRectangle(DrawingLayers.UI, new Vector2(pos2.X, pos2.Y + 1),

@@ -940,7 +940,7 @@ namespace MelodyEscape.Gameplay
             Vector2 min = new Vector2(9999, 9999);
             Vector2 max = new Vector2(-9999, -9999);
 
-            for (int i = 0; i < Track.TrackPieces.Count - 1; i++)
+            for (int i = 0; i < Track.TrackPieces.Count; i++)
             {
                 var trackPiece = Track.TrackPieces[i];
                 var diff = trackPiece.TopRight - trackPiece.TopLeft;
@@ -1014,6 +1014,7 @@ namespace MelodyEscape.Gameplay
 
                     MusicData.FilteredIntensitySections[i - 1] = previousSection;
                     MusicData.FilteredIntensitySections.RemoveAt(i);
+                    i--;
                 }
             }
 
@@ -1288,13 +1289,19 @@ namespace MelodyEscape.Gameplay
             foreach (var t in Track.Transitions)
             {
                 if ((transition.Start >= t.Start && transition.Start <= t.End) || 
-                    (transition.End >= t.Start && transition.End <= t.End))
+                    (transition.End >= t.Start && transition.End <= t.End) ||
+                    (transition.Start <= t.Start && transition.End >= t.End))
                 {
                     return false;
                 }
 
                 var dAfter = Math.Abs(transition.End - t.Start);
                 var dBefore = Math.Abs(transition.Start - t.End);
+
+                if (dAfter < minSampleDistance || dBefore < minSampleDistance)
+                {
+                    return false;
+                }
             }
 
             return true;
@@ -2014,7 +2021,7 @@ namespace MelodyEscape.Gameplay
                         continue;
                     }
                     
-                    if (selfDistanceToEnd < -minDistanceSamples && (obstacle.Size > minDistanceSamples * 2))
+                    if (resizeLongObstacles && selfDistanceToEnd < -minDistanceSamples && (obstacle.Size > minDistanceSamples * 2))
                     {
                         var newEndID = beatSampleID - minDistanceSamples * 2;
 
@@ -2708,7 +2715,7 @@ namespace MelodyEscape.Gameplay
                     {   
                         var plrDist = 500f;
                     
-                        switch (Track.TrackPieces[i].Transition.Value.StartIntensityLevel)
+                        switch (Track.TrackPieces[i].Transition.Value.EndIntensityLevel)
                         {
                             case IntensityLevel.Medium:
                                 plrDist = 600;

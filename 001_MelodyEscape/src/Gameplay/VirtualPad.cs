@@ -88,7 +88,7 @@ namespace MelodyEscape.Gameplay
 		public void Vibrate(VibrationType vibrationType)
 		{
 			// Remap vibration type from FreqDiversity
-			if (MGame.Instance.Settings.VibrationsMotorsFreqDiversity < (int)VibrationType.All)
+			if (MGame.Instance.Settings.VibrationsMotorsFreqDiversity <= (int)VibrationType.HighFreq)
 			{
 				vibrationType = (VibrationType)MGame.Instance.Settings.VibrationsMotorsFreqDiversity;
 			}

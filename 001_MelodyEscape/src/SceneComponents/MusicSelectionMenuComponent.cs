@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 
@@ -364,14 +365,14 @@ namespace MelodyEscape.SceneComponents
         public string[] GetFiles(string directoryPath, string searchPattern, SearchOption searchOption)
         {
             List<string> results = new List<string>();
-            // Each pattern is searched separately and then merged. The result is sorted, but a
-            // file matching two patterns would appear twice.
+            // Each pattern is searched separately and then merged and sorted; a file matching two
+            // patterns is listed once.
             foreach (string pattern in searchPattern.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 results.AddRange(Directory.GetFiles(directoryPath, pattern, searchOption));
             }
             results.Sort();
-            return results.ToArray();
+            return results.Distinct().ToArray();
         }
 
         public void RefreshFavoriteFoldersList()

@@ -405,10 +405,7 @@ namespace MelodyEscape.SceneComponents
                     {
                         Continue();
                     }
-
-                    // Continue may be called twice in one frame if both the back check and a key
-                    // or button press are true.
-                    if (MGame.Instance.IsAnyGameKeyboardKeyPressed())
+                    else if (MGame.Instance.IsAnyGameKeyboardKeyPressed())
                     {
                         Continue();
                     }
