@@ -346,6 +346,13 @@ namespace MelodyEscape.Tests
 			}, "toolStripButtonSelectTexture_Click");
 
 			Assert.Equal(256, studio.HairRenderer.HairTexture.Width);
+
+			// Reloaded after the file grew too large: refused in a message box, the texture kept.
+			TestGame.WritePng(texture, 2049, 4);
+			Form refused = WhileModal(form => form.Close(), "toolStripButtonHairReloadTexture_Click");
+			Assert.Equal("Opening Error", refused.Text);
+			Assert.Equal(256, studio.HairRenderer.HairTexture.Width);
+
 			Call("SaveModProject", "Haired", false, true, false);
 			Assert.True(File.Exists(Path.Combine(ModFolder("Haired"), "hairstyle.png")));
 		}

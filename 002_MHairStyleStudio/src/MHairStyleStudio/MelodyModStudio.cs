@@ -3012,14 +3012,17 @@ namespace MHairStyleStudio
 
                 try
                 {
-                    FileStream fileStream = File.OpenRead(texturePath);
-                    var tx = Texture2D.FromStream(DrawingManager.GraphicsDevice, fileStream);
-                    fileStream.Close();
+                    Texture2D tx;
+                    using (FileStream fileStream = File.OpenRead(texturePath))
+                    {
+                        tx = Texture2D.FromStream(DrawingManager.GraphicsDevice, fileStream);
+                    }
 
                     // This is the same 2048 limit as MAX_TEXTURE_SIZE, but checked separately, so
                     // changing that field does not change this test.
                     if (tx.Width > 2048 || tx.Height > 2048)
                     {
+                        tx.Dispose();
                         MessageBox.Show(
                             "The texture size of Custom Skin \"" + name + "\" is higher than 2048x2048",
                             "Skin Loading Error");
@@ -3352,12 +3355,15 @@ namespace MHairStyleStudio
             string name = Path.GetFileNameWithoutExtension(filePath).ToLowerInvariant();
             name = char.ToUpperInvariant(name[0]) + (name.Substring(1));
 
-            FileStream fs = File.OpenRead(filePath);
-            Texture2D texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, fs);
-            fs.Close();
+            Texture2D texture;
+            using (FileStream fs = File.OpenRead(filePath))
+            {
+                texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, fs);
+            }
 
             if (!IsValidPowerOf2Texture(texture))
             {
+                texture.Dispose();
                 throw new Exception("Invalid texture size (" + texture.Width + "x" + texture.Height + "). The texture size " + ((CHECK_FOR_POWER_OF_2) ? "needs to be a power of 2 and " : "") + "cannot be larger than " + MAX_TEXTURE_SIZE + " pixels.");
             }
 
@@ -3376,8 +3382,16 @@ namespace MHairStyleStudio
         /// </summary>
         private void ReloadHairTexture()
         {
-            LoadHairsTexture(HairsTexturePath, CurrentHairStyleData);
-            ReloadHairStyle();
+            try
+            {
+                LoadHairsTexture(HairsTexturePath, CurrentHairStyleData);
+                ReloadHairStyle();
+            }
+            catch (Exception ex)
+            {
+                string message = "Error while trying to open file \"" + HairsTexturePath + "\":\n\n" + ex.Message;
+                MessageBox.Show(message, "Opening Error");
+            }
         }
 
         void toolStripButtonHairReloadTexture_Click(object sender, EventArgs e)
@@ -3606,12 +3620,15 @@ namespace MHairStyleStudio
             string materialname = Path.GetFileNameWithoutExtension(filePath).ToLowerInvariant();
             materialname = char.ToUpperInvariant(materialname[0]) + (materialname.Substring(1));
 
-            FileStream fs = File.OpenRead(filePath);
-            Texture2D texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, fs);
-            fs.Close();
+            Texture2D texture;
+            using (FileStream fs = File.OpenRead(filePath))
+            {
+                texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, fs);
+            }
 
             if (!IsValidPowerOf2Texture(texture))
             {
+                texture.Dispose();
                 throw new Exception("Invalid texture size (" + texture.Width + "x" + texture.Height + "). The texture size " + ((CHECK_FOR_POWER_OF_2) ? "needs to be a power of 2 and " : "") + "cannot be larger than " + MAX_TEXTURE_SIZE + " pixels.");
             }
 

@@ -54,30 +54,31 @@ namespace MelodyHairStyle
         private static HairStyleData DeserializeXML(string filePath)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(HairStyleData));
-            TextReader reader = new StreamReader(filePath);
-            XmlReaderSettings settings = new XmlReaderSettings();
-            // The file's DTD is skipped and no external resources are resolved while reading.
-            settings.DtdProcessing = DtdProcessing.Ignore;
-            settings.XmlResolver = null;
-            XmlReader xmlReader = XmlReader.Create(reader, settings);
-            HairStyleData haircut = (HairStyleData)serializer.Deserialize(xmlReader);
-            reader.Close();
-            return haircut;
+            using (TextReader reader = new StreamReader(filePath))
+            {
+                XmlReaderSettings settings = new XmlReaderSettings();
+                // The file's DTD is skipped and no external resources are resolved while reading.
+                settings.DtdProcessing = DtdProcessing.Ignore;
+                settings.XmlResolver = null;
+                XmlReader xmlReader = XmlReader.Create(reader, settings);
+                return (HairStyleData)serializer.Deserialize(xmlReader);
+            }
         }
 
         private void SerializeXML(string filePath)
         {
             string directoryPath = Path.GetDirectoryName(filePath);
-            bool exists = Directory.Exists(directoryPath);
+            bool exists = directoryPath == "" || Directory.Exists(directoryPath);
             if (!exists)
             {
                 // Creates a missing target folder so the StreamWriter can open the file.
                 Directory.CreateDirectory(directoryPath);
             }
             XmlSerializer serializer = new XmlSerializer(typeof(HairStyleData));
-            TextWriter writer = new StreamWriter(filePath);
-            serializer.Serialize(writer, this);
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(filePath))
+            {
+                serializer.Serialize(writer, this);
+            }
         }
         #endregion
     }

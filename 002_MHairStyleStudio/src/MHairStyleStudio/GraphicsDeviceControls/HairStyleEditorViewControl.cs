@@ -322,7 +322,7 @@ namespace MHairStyleStudio.GraphicsDeviceControls
             {
                 MelodyEngine.Drawing.DrawingManager.DrawRectangleOutline(2, HairRTSprite.Position, HairRTSprite.BoundingRectSize, 1, Color.Black);
                 // Divider between the two 512-wide halves.
-                MelodyEngine.Drawing.DrawingManager.DrawLine(2, HairRTSprite.Position + new Vector2(511, 0), HairRTSprite.Position + new Vector2(512, HairRTSprite.BoundingRectSize.Y), 1, Color.Black);
+                MelodyEngine.Drawing.DrawingManager.DrawLine(2, HairRTSprite.Position + new Vector2(512, 0), HairRTSprite.Position + new Vector2(512, HairRTSprite.BoundingRectSize.Y), 1, Color.Black);
             }
 
 
@@ -398,7 +398,7 @@ namespace MHairStyleStudio.GraphicsDeviceControls
             // Reset first so only one haircut stays highlighted.
             ResetVolumeColors();
             var hairCut = isFront?  MelodyModStudio.Instance.HairRenderer.HaircutFront : MelodyModStudio.Instance.HairRenderer.HaircutBack;
-            hairCut.Color = new Color(1, 0, 0);
+            hairCut.Color = new Color(1f, 0f, 0f);
         }
         /// <summary>
         /// lockID must be a valid index into HairLocks, otherwise the lookup throws.
@@ -409,7 +409,7 @@ namespace MHairStyleStudio.GraphicsDeviceControls
             ResetVolumeColors();
             var hairCut = isFront ? MelodyModStudio.Instance.HairRenderer.HaircutFront : MelodyModStudio.Instance.HairRenderer.HaircutBack;
             var hairLock = hairCut.HairLocks[lockID];
-            hairLock.VolumeColor = new Color(1, 0, 0);
+            hairLock.VolumeColor = new Color(1f, 0f, 0f);
         }
 
 

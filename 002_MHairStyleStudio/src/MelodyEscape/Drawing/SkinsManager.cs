@@ -57,9 +57,11 @@ namespace MelodyEscape.Drawing
         {
             try
             {
-                FileStream file = File.OpenRead(filePath);
-                Texture2D texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, file);
-                file.Close();
+                Texture2D texture;
+                using (FileStream file = File.OpenRead(filePath))
+                {
+                    texture = Texture2D.FromStream(DrawingManager.GraphicsDevice, file);
+                }
 
                 // Textures over 2048 on either side are rejected and the method returns null.
                 if (texture.Width <= 2048 && texture.Height <= 2048)
@@ -79,6 +81,7 @@ namespace MelodyEscape.Drawing
                 else
                 {
                     Console.WriteLine("Texture size of Custom Skin \"{0}\" is above 2048x2048", name);
+                    texture.Dispose();
                     return null;
                 }
             }
